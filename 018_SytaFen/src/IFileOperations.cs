@@ -1,0 +1,15 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SytaFen
+{
+	/// <summary>
+	/// The GUID names this contract to COM; changing it or the signature breaks existing clients.
+	/// </summary>
+	[Guid("5D6E8BC0-EF77-4EBF-AFA1-24EE65B4A60C"),
+	InterfaceType(ComInterfaceType.InterfaceIsDual)]
+	public interface IFileOperations
+	{
+		void OpenFile(string filename);
+	}
+}
