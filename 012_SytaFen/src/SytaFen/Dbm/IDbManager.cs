@@ -4,6 +4,15 @@ using System.Runtime.InteropServices;
 namespace SytaFen.Dbm
 {
   /// <summary>
+  /// Connection types passed as dbType, numbered as SytaFen.DbType of the plug-in SDK.
+  /// </summary>
+  public static class ConnTypes
+  {
+      public const int ORACLE = 0, SQLSERVER = 1, MYSQL = 2, DB2 = 3, SYBASE_ASE = 4, SYBASE_ASA = 5, ACCESS = 6,
+                       POSTGRESQL = 7, REDSHIFT = 8, SQLITE = 9, NETEZZA = 10, TERADATA = 11, GREENPLUM = 12, MARIADB = 13;
+  }
+
+  /// <summary>
   /// Fixed numeric codes, presumably shared with native code through the int rawSt parameters, so
   /// existing values must not be renumbered.
   /// </summary>
