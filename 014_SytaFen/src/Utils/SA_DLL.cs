@@ -4,6 +4,11 @@ using System.Runtime.CompilerServices;
 
 namespace SytaFen.Utils
 {
+	/// <summary>
+	/// How LogErrorW shows a logged error besides writing it to the log.
+	/// </summary>
+	public enum UIKind { LogOnly = 0, MsgBoxErr = 1, BalloonErr = 2 }
+
 	public static class SA_DLL
 	{
 		private delegate int DocumentManagerEntryProc(IntPtr iCmd, IntPtr lPar);
