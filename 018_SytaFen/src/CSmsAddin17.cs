@@ -447,7 +447,10 @@ namespace SytaFen
             }
             else if (Ctrl.Tag == "GridColumns")
             {
-                SytaFenantPackage.Instance.ShowGridColumnsPane();
+                if (SytaFenantPackage.Instance != null)
+                    SytaFenantPackage.Instance.ShowGridColumnsPane();
+                else
+                    SSMS_IDE.ExecuteGridCommand(Ctrl.Tag);
             }
             else
                 SSMS_IDE.ExecuteGridCommand(Ctrl.Tag);

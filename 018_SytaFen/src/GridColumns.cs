@@ -155,7 +155,7 @@ namespace SytaFen
         {
             switch (colIndex)
             {
-                case 0: return "int";
+                case 0: return "nvarchar(128)";
                 case 1: return "int";
                 case 2: return "nvarchar(128)";
                 case 3: return "nvarchar(128)";
@@ -166,8 +166,7 @@ namespace SytaFen
 
         public object GetCellValue(long row, int col)
         {
-            // row is a zero-based index into this list; GridIndex is returned as text although
-            // column 0 is declared int.
+            // row is a zero-based index into this list; GridIndex ("document.grid") is text.
             ColumnInfo ci = this[(int)row];
 
             switch (col) 

@@ -1,5 +1,3 @@
-using Microsoft.VisualStudio.Text;
-using Microsoft.VisualStudio.VCProjectEngine;
 using System;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
@@ -120,70 +118,70 @@ namespace SytaFen
 
                     switch (t) 
                     {
-                        case Dbm.RawStrorage.DOUBLE:
+                        case Dbm.RawStrorage.rsDOUBLE:
                             buf = BitConverter.GetBytes((double)val);
                             break;
 
-                        case Dbm.RawStrorage.FLOAT:
+                        case Dbm.RawStrorage.rsFLOAT:
                             buf = BitConverter.GetBytes((float)val);
                             break;
 
-                        case Dbm.RawStrorage.BOOLEAN:
-                        case Dbm.RawStrorage.BOOLEAN_OTHER:
+                        case Dbm.RawStrorage.rsBIT:
+                        case Dbm.RawStrorage.rsBOOL:
                             buf = BitConverter.GetBytes((bool)val);
                             break;
 
-                        case Dbm.RawStrorage.SIGNED_CHAR:
+                        case Dbm.RawStrorage.rsINT8:
                             // One-byte values are widened to two bytes before being written.
                             buf = BitConverter.GetBytes((Int16)((sbyte)val));
                             break;
 
-                        case Dbm.RawStrorage.UNSIGNED_CHAR:
+                        case Dbm.RawStrorage.rsUINT8:
                             buf = BitConverter.GetBytes((Int16)((byte)val));
                             break;
 
-                        case Dbm.RawStrorage.SIGNED_SHORT:
+                        case Dbm.RawStrorage.rsINT16:
                             buf = BitConverter.GetBytes((Int16)val);
                             break;
 
-                        case Dbm.RawStrorage.UNSIGNED_SHORT:
+                        case Dbm.RawStrorage.rsUINT16:
                             buf = BitConverter.GetBytes((ushort)val);
                             break;
 
-                        case Dbm.RawStrorage.SIGNED_INT:
-                        case Dbm.RawStrorage.SIGNED_INT_OTHER:
+                        case Dbm.RawStrorage.rsINT32:
+                        case Dbm.RawStrorage.rsINTERVALYM:
                             buf = BitConverter.GetBytes((int)val);
                             break;
 
-                        case Dbm.RawStrorage.UNSIGNED_INT:
+                        case Dbm.RawStrorage.rsUINT32:
                             buf = BitConverter.GetBytes((uint)val);
                             break;
 
-                        case Dbm.RawStrorage.SIGNED_BIG_INT:
+                        case Dbm.RawStrorage.rsINT64:
                             buf = BitConverter.GetBytes((long)val);
                             break;
 
-                        case Dbm.RawStrorage.UNSIGNED_BIG_INT:
+                        case Dbm.RawStrorage.rsUINT64:
                             buf = BitConverter.GetBytes((ulong)val);
                             break;
 
-                        case Dbm.RawStrorage.VAR_CHAR:
+                        case Dbm.RawStrorage.rsWCHAR:
                             // VAR_CHAR is sent as UTF-16 bytes, unlike the default case, which
                             // uses the ANSI code page.
                             buf = new SqlString(val.ToString()).GetUnicodeBytes();
                             break;
 
-                        case Dbm.RawStrorage.VAR_BINARY:
+                        case Dbm.RawStrorage.rsBINARY:
                             buf = (byte[])val;
                             break;
 
-                        case Dbm.RawStrorage.GUID:
+                        case Dbm.RawStrorage.rsGUID:
                             buf = ((Guid)val).ToByteArray();
                             break;
 
                         // The decimal separator is forced to "." so the native side reads the same
                         // text under any culture, e.g. "12,50" becomes "12.50".
-                        case Dbm.RawStrorage.MONEY:
+                        case Dbm.RawStrorage.rsDECIMALSTR:
                             string num = val.ToString();
                             string sep = System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                             if (sep != ".")
@@ -194,11 +192,11 @@ namespace SytaFen
                             buf = Encoding.Default.GetBytes(num);
                             break;
 
-                        case Dbm.RawStrorage.DATETIME:
-                        case Dbm.RawStrorage.STD_DATETIME:
-                        case Dbm.RawStrorage.TIME:
-                        case Dbm.RawStrorage.DATETIMEOFFSET:
-                        case Dbm.RawStrorage.TIME_EX:
+                        case Dbm.RawStrorage.rsDATE:
+                        case Dbm.RawStrorage.rsTIME:
+                        case Dbm.RawStrorage.rsDATETIME:
+                        case Dbm.RawStrorage.rsDATETIMETZ:
+                        case Dbm.RawStrorage.rsINTERVALDS:
                             {
                                 BinaryWriter wr = new BinaryWriter(new MemoryStream());
 
@@ -207,7 +205,7 @@ namespace SytaFen
                                 {
                                     TimeSpan ts = (TimeSpan)val;
 
-                                    if (t == Dbm.RawStrorage.TIME_EX)
+                                    if (t == Dbm.RawStrorage.rsINTERVALDS)
                                     {
                                         wr.Write((byte)10);
                                         wr.Write((Int16)(ts.Days >= 0 && ts.Hours >= 0 && ts.Minutes >= 0 && ts.Seconds >= 0 ? 0 : 1));
@@ -264,49 +262,49 @@ namespace SytaFen
                                     {
                                         // The flag byte decides which parts follow, always in the
                                         // order date, time, fraction, offset.
-                                        b = (int)Dbm.Flags.YMD | (int)Dbm.Flags.Time | (int)Dbm.Flags.Frac | (int)Dbm.Flags.TZ;
+                                        b = (int)Dbm.DbManager.dtpDate | (int)Dbm.DbManager.dtpTime | (int)Dbm.DbManager.dtpFraction | (int)Dbm.DbManager.dtpTimeZone;
                                     }
-                                    else if (t == Dbm.RawStrorage.DATETIME)
+                                    else if (t == Dbm.RawStrorage.rsDATE)
                                     {
-                                        b = (int)Dbm.Flags.YMD;
+                                        b = (int)Dbm.DbManager.dtpDate;
                                     }
-                                    else if (t == Dbm.RawStrorage.STD_DATETIME)
+                                    else if (t == Dbm.RawStrorage.rsTIME)
                                     {
                                         // STD_DATETIME carries the time only, with a fraction just
                                         // when milliseconds are non-zero.
-                                        b = (int)Dbm.Flags.Time;
+                                        b = (int)Dbm.DbManager.dtpTime;
                                         if (dt.Millisecond != 0)
                                         {
-                                            b |= (byte)Dbm.Flags.Frac;
+                                            b |= (byte)Dbm.DbManager.dtpFraction;
                                         }
                                     }
                                     else
                                     {
-                                        b = (int)Dbm.Flags.YMD | (int)Dbm.Flags.Time | (int)Dbm.Flags.Frac;
+                                        b = (int)Dbm.DbManager.dtpDate | (int)Dbm.DbManager.dtpTime | (int)Dbm.DbManager.dtpFraction;
                                     }
 
                                     wr.Write(b);
-                                    if ((b & (int)Dbm.Flags.YMD) != 0)
+                                    if ((b & (int)Dbm.DbManager.dtpDate) != 0)
                                     {
                                         wr.Write((Int16)dt.Year);
                                         wr.Write((byte)dt.Month);
                                         wr.Write((byte)dt.Day);
                                     }
 
-                                    if ((b & (int)Dbm.Flags.Time) != 0)
+                                    if ((b & (int)Dbm.DbManager.dtpTime) != 0)
                                     {
                                         wr.Write((byte)dt.Hour);
                                         wr.Write((byte)dt.Minute);
                                         wr.Write((byte)dt.Second);
                                     }
 
-                                    if ((b & (int)Dbm.Flags.Frac) != 0)
+                                    if ((b & (int)Dbm.DbManager.dtpFraction) != 0)
                                     {
                                         wr.Write((byte)3);
                                         wr.Write((UInt32)(dt.Millisecond * 1000000));
                                     }
 
-                                    if ((b & (int)Dbm.Flags.TZ) != 0)
+                                    if ((b & (int)Dbm.DbManager.dtpTimeZone) != 0)
                                     {
                                         DateTimeOffset dv = (DateTimeOffset)val;
                                         TimeSpan ts = dv.Offset;
@@ -327,11 +325,9 @@ namespace SytaFen
                     size = buf.Length;
                     p = fetcher.AllocBuf(size);
 
-                    // A null buffer stops the row early; the fetcher is released here and again by
-                    // the finally block.
+                    // A null buffer stops the row early; the finally block releases the fetcher.
                     if (p == IntPtr.Zero)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(fetcher);
                         return;
                     }
 

@@ -31,7 +31,8 @@ namespace SytaFen
 				Items.Insert(n, new IndexRange { first = first, last = last });
 				return;
 			}
-			// Items[n].first is left as it is, so a new first that lies below it is not taken in.
+			if (first < Items[n].first)
+				Items[n].first = first;
 			if (Items[m - 1].last > last)
 				Items[n].last = Items[m - 1].last;
 			else

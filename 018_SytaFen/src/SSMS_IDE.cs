@@ -446,7 +446,7 @@ namespace SytaFen
 		static public saDocuments Documents;
 
 		static Type ServiceCacheClass = null;
-		static Type EditorsScriptType = null;
+		internal static Type EditorsScriptType = null;
 		static MethodInfo _GetCurrentlyActiveFrameDocView = null;
 		static FieldInfo _m_sqlResultsControl = null;
 		static FieldInfo _m_gridResultsPage = null;

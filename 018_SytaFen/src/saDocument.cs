@@ -3,11 +3,6 @@ using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.Shell;
 using EnvDTE80;
 using EnvDTE;
-using Microsoft.VisualStudio.TextManager.Interop;
-using Microsoft.VisualStudio.Text;
-using Microsoft.VisualStudio.Text.Editor;
-using Microsoft.VisualStudio.ComponentModelHost;
-using Microsoft.VisualStudio.Editor;
 using System.IO;
 using SytaFen.Utils;
 

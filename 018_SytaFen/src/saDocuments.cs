@@ -167,12 +167,12 @@ namespace SytaFen
 
         public IsaDocument NewDocument()
         {
-            // Opening an editor through SSMS_IDE is tried first; if it throws, the templates are
-            // tried in turn.
+            // Opening an editor through SSMS_IDE is tried first; if it can't or throws, the
+            // templates are tried in turn.
             try
             {
-                SSMS_IDE.NewEditor();
-                return new saDocument(dte.ActiveDocument);
+                if (SSMS_IDE.NewEditor() != null || SSMS_IDE.EditorsScriptType != null)
+                    return new saDocument(dte.ActiveDocument);
             }
             catch
             { }

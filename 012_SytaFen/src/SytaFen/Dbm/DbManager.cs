@@ -34,10 +34,10 @@ namespace SytaFen.Dbm
             public ExecMsg() {}
             }
 
-        private const byte dtpDate          = 0b_0001;
-        private const byte dtpTime          = 0b_0010;
-        private const byte dtpFraction      = 0b_0100;
-        private const byte dtpTimeZone      = 0b_1000;
+        public  const byte dtpDate          = 0b_0001;
+        public  const byte dtpTime          = 0b_0010;
+        public  const byte dtpFraction      = 0b_0100;
+        public  const byte dtpTimeZone      = 0b_1000;
         private const byte dtpTimeZoneName  = 0b1_0000;
 
         public  int[,]  defArr = new int[5,3];

@@ -53,11 +53,11 @@ namespace SytaFen.Utils
       return prop.GetValue(obj, pars);
     }
 
-    public static object GetProp(object obj, string propName, ref PropertyInfo prop)
+    public static object GetProp(this object obj, string propName, ref PropertyInfo prop)
     {
       return GetProp(obj, propName, ref prop, null);
     }
-    public static object GetProp(object obj, string propName)
+    public static object GetProp(this object obj, string propName)
     {
       PropertyInfo prop = null;
       return GetProp(obj, propName, ref prop, null);
@@ -113,7 +113,7 @@ namespace SytaFen.Utils
       return field.GetValue(obj);
     }
 
-    public static object GetField(object obj, string fieldName)
+    public static object GetField(this object obj, string fieldName)
     {
       FieldInfo field = null;
       return GetField(obj, fieldName, ref field);
@@ -185,7 +185,7 @@ namespace SytaFen.Utils
       return method.Invoke(obj, pars);
     }
 
-    public static object CallMethod(object obj, string methodName, ref MethodInfo method, object[] pars)
+    public static object CallMethod(this object obj, string methodName, ref MethodInfo method, params object[] pars)
     {
       if(method == null)
       {
@@ -198,7 +198,7 @@ namespace SytaFen.Utils
       return method.Invoke(obj, pars);
     }
 
-    public static object CallMethod(object obj, string methodName, object[] pars)
+    public static object CallMethod(this object obj, string methodName, params object[] pars)
     {
       MethodInfo method = null;
       return CallMethod(obj, methodName, ref method, pars);

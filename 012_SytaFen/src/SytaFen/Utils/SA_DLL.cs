@@ -64,6 +64,11 @@ namespace SytaFen.Utils
       LogErrorW(msg, 1); // msgBox = 1 means log to file and show messagebox
     }
 
+    public static void SADebugLog(string msg)
+    {
+      WIN.SADebugLog(msg);
+    }
+
     public static void LogBalloon(string msg)
     {
       LogErrorW(msg, 2); // msgBox = 2 means log to file and show balloon

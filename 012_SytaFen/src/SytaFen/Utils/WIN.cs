@@ -8,6 +8,8 @@ namespace SytaFen.Utils
 {
   public static class WIN
   {
+    public const uint WM_COMMAND = 0x0111;
+
     [DllImport("kernel32.dll")]
     public static extern IntPtr GetModuleHandle(string lpModuleName);
 
