@@ -312,7 +312,7 @@ namespace SytaFen
 		{
 			if (Ctrl.Tag == "GridOpenExcel") {
 				OpenCurrentGridInExcel();
-			} else if (Ctrl.Tag == "GridColumns") {
+			} else if (Ctrl.Tag == "GridColumns" && SytaFenantPackage.Instance != null) {
 				SytaFenantPackage.Instance.ShowGridColumnsPane();
 			}
 			else {

@@ -103,16 +103,9 @@ namespace SytaFen
 				dte = (DTE)Marshal.GetActiveObject("VisualStudio.DTE.10.0");
 			}
 
-			try
-			{
-				// A failure of the hook setup is ignored, so the services below still start.
-				SA_DLL.CbtHookInit();
-			}
-			catch
-			{
-			}
-
-			StartSAServices(noError);
+			// SSMS_IDE.Init starts the services (hook, Object Explorer add-in, documents) and keeps
+			// the DTE for the menus and grid commands.
+			SSMS_IDE.Init(dte);
 		}
 	}
 }

@@ -206,7 +206,7 @@ namespace SytaFen
         /// reused. A field that is missing stays null.
         /// </summary>
         private static System.Type ServiceCacheClass = null;
-        private static System.Type EditorsScriptType = null;
+        internal static System.Type EditorsScriptType = null;
         private static MethodInfo   _GetCurrentlyActiveFrameDocView = null;
 
         public static event EventHandler ActiveDocumentChanged;

@@ -445,12 +445,9 @@ namespace SytaFen
             {
                 OpenCurrentGridInExcel();
             }
-            else if (Ctrl.Tag == "GridColumns")
+            else if (Ctrl.Tag == "GridColumns" && SytaFenantPackage.Instance != null)
             {
-                if (SytaFenantPackage.Instance != null)
-                    SytaFenantPackage.Instance.ShowGridColumnsPane();
-                else
-                    SSMS_IDE.ExecuteGridCommand(Ctrl.Tag);
+                SytaFenantPackage.Instance.ShowGridColumnsPane();
             }
             else
                 SSMS_IDE.ExecuteGridCommand(Ctrl.Tag);

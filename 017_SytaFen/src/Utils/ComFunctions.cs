@@ -36,6 +36,9 @@ namespace SytaFen.Utils
 		[DllImport("kernel32.dll")]
 		public static extern IntPtr GetProcAddress(IntPtr hModule, string procedureName);
 
+		[DllImport("user32.dll")]
+		public static extern IntPtr GetFocus();
+
 
 		/// <summary>
 		/// Resolves a native export as a delegate of type T. A module already in the process is
@@ -252,6 +255,13 @@ namespace SytaFen.Utils
 		{
 			CbtHookInitProc fun = WIN.LoadProcAddr<CbtHookInitProc>("SytaFen.dll", "CbtHookInit");
 			fun();
+		}
+
+		private delegate void ExecOECommandProc(IntPtr cmdPtr);
+		public static void ExecOECommand(IntPtr cmdPtr)
+		{
+			ExecOECommandProc fun = WIN.LoadProcAddr<ExecOECommandProc>("SytaFenPrefs.dll", "ExecOECommand");
+			fun(cmdPtr);
 		}
 	}
 
