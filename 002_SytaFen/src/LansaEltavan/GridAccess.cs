@@ -6,11 +6,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using EnvDTE;
 using System.Text;
-using Microsoft.SqlServer.Management.UI.VSIntegration;
-using LansaEltavan.Dbm;
-using LansaEltavan.Utils;
+using SytaFen.Dbm;
+using SytaFen.Utils;
 
-namespace LansaEltavan
+namespace SytaFen
 {
 	public class GridAccessor
 	{
@@ -291,55 +290,55 @@ namespace LansaEltavan
 						byte[] data = new byte[0];
 						switch (tp)
 						{
-							case RawStrorage.Float:
+							case RawStrorage.rsDOUBLE:
 								data = BitConverter.GetBytes((double)o);
 								break;
-							case RawStrorage.Real:
+							case RawStrorage.rsFLOAT:
 								data = BitConverter.GetBytes((float)o);
 								break;
-							case RawStrorage.Integer:
-							case RawStrorage.Bool:
+							case RawStrorage.rsBIT:
+							case RawStrorage.rsBOOL:
 								// Integer columns are also written from a bool, so a value of any
 								// other type fails the cast here.
 								data = BitConverter.GetBytes((bool)o);
 								break;
-							case RawStrorage.char8:
+							case RawStrorage.rsINT8:
 								// Single-byte values are widened to two bytes before writing.
 								data = BitConverter.GetBytes((short)(sbyte)o);
 								break;
-							case RawStrorage.uchar8:
+							case RawStrorage.rsUINT8:
 								data = BitConverter.GetBytes((short)(byte)o);
 								break;
-							case RawStrorage.short16:
+							case RawStrorage.rsINT16:
 								data = BitConverter.GetBytes((short)o);
 								break;
-							case RawStrorage.ushort16:
+							case RawStrorage.rsUINT16:
 								data = BitConverter.GetBytes((ushort)o);
 								break;
-							case RawStrorage.Long:
-							case RawStrorage.timestamp:
+							case RawStrorage.rsINT32:
+							case RawStrorage.rsINTERVALYM:
 								data = BitConverter.GetBytes((int)o);
 								break;
-							case RawStrorage.ulong32:
+							case RawStrorage.rsUINT32:
 								data = BitConverter.GetBytes((uint)o);
 								break;
-							case RawStrorage.longlong:
+							case RawStrorage.rsINT64:
 								data = BitConverter.GetBytes((long)o);
 								break;
-							case RawStrorage.ulong64:
+							case RawStrorage.rsUINT64:
 								data = BitConverter.GetBytes((ulong)o);
 								break;
-							case RawStrorage.Text:
+							case RawStrorage.rsWCHAR:
 								// Text is sent as UTF-16 bytes.
 								data = new System.Data.SqlTypes.SqlString(o.ToString()).GetUnicodeBytes();
 								break;
-							case RawStrorage.binary:
+							case RawStrorage.rsBINARY:
 								data = (byte[])o;
 								break;
-							case RawStrorage.Uuid:
+							case RawStrorage.rsGUID:
 								data = ((Guid)o).ToByteArray();
 								break;
-							case RawStrorage.numeric:
+							case RawStrorage.rsDECIMALSTR:
 								string s = o.ToString();
 								// Numerics always go out with a dot as decimal separator whatever
 								// the current culture, in the system default code page.
@@ -347,11 +346,11 @@ namespace LansaEltavan
 								if (dec != ".") s = s.Replace(dec, ".");
 								data = Encoding.Default.GetBytes(s);
 								break;
-							case RawStrorage.tdate:
-							case RawStrorage.ttime:
-							case RawStrorage.smalldatetime:
-							case RawStrorage.deprecdatetime:
-							case RawStrorage.time:
+							case RawStrorage.rsDATE:
+							case RawStrorage.rsTIME:
+							case RawStrorage.rsDATETIME:
+							case RawStrorage.rsDATETIMETZ:
+							case RawStrorage.rsINTERVALDS:
 								using (var dta = new System.IO.MemoryStream())
 								using (var bw = new System.IO.BinaryWriter(dta))
 								{
@@ -361,7 +360,7 @@ namespace LansaEltavan
 									if (o.GetType() == typeof(TimeSpan))
 									{
 										TimeSpan ts = (TimeSpan)o;
-										if (tp == RawStrorage.time)
+										if (tp == RawStrorage.rsINTERVALDS)
 										{
 											bw.Write((byte)10);
 											// Sign flag is 1 when any part is negative; the parts
@@ -405,8 +404,8 @@ namespace LansaEltavan
 										// A DateTimeOffset always takes all four blocks, mask 15,
 										// whatever the column type.
 										if (offs) mask = 15;
-										else if (tp == RawStrorage.tdate) mask = 1;
-										else if (tp == RawStrorage.ttime)
+										else if (tp == RawStrorage.rsDATE) mask = 1;
+										else if (tp == RawStrorage.rsTIME)
 										{
 											mask = 2;
 											if (dt.Millisecond != 0) mask += 4;

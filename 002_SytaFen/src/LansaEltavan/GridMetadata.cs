@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using EnvDTE;
-using Microsoft.SqlServer.Management.UI.VSIntegration;
-using LansaEltavan.Dbm;
-using LansaEltavan.Utils;
+using SytaFen.Dbm;
+using SytaFen.Utils;
 
-namespace LansaEltavan
+namespace SytaFen
 {
 	public class ColumnInfo
 	{
@@ -159,7 +158,7 @@ namespace LansaEltavan
 			switch (colIndex)
 			{
 				case 0:
-					return "int";
+					return "nvarchar(128)";
 				case 1:
 					return "int";
 				case 2:

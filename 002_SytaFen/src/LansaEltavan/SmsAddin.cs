@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using EnvDTE;
-using LansaEltavan.SmsBars;
 using System.Windows.Forms;
 
 

@@ -35,6 +35,12 @@ namespace SytaFen
     private int prevPos = 0;
     private bool hasCtx = false;
 
+    public CSmsAddin()
+    {
+      // One click delegate, kept in a field, serves every button.
+      btnClick = MenuItemClick;
+    }
+
     private void LogError(Exception e, string ctx, string msg)
     {
       SA_DLL.LogError(e, ctx, msg);
@@ -181,7 +187,7 @@ namespace SytaFen
         isSepar = true;
         return;
       }
-      if (toolbar == null || hBmp == IntPtr.Zero)
+      if (!AddMenus() || toolbar == null || hBmp == IntPtr.Zero)
         return;
       AddButtonItem(toolbar, itemName, itemId, itemState, hBmp);
       isSepar = false;
@@ -333,6 +339,80 @@ namespace SytaFen
           }
         }
         else
+          button.State = (itemState & 0x8) == 0 ? MsoButtonState.msoButtonUp : MsoButtonState.msoButtonDown;
+      }
+      catch { }
+    }
+
+    private void AddMenuItem(CommandBarPopup menu, string itemName, int itemId, int itemState, IntPtr hBmp)
+    {
+      try
+      {
+        if (menu == null)
+          return;
+        CommandBarControls items = menu.Controls;
+        int cnt = items.Count;
+        CommandBarButton button = null;
+        if (prevPos > 0 && prevPos <= cnt)
+        {
+          if (GetID(items[prevPos]) == itemId)
+            button = (CommandBarButton)items[prevPos];
+          else if (prevPos < cnt)
+          {
+            prevPos++;
+            if (GetID(items[prevPos]) == itemId)
+              button = (CommandBarButton)items[prevPos];
+          }
+        }
+        if (button == null)
+        { // Search for item with id == itemId
+          prevPos = 0;
+          foreach (CommandBarControl ctl in items)
+          {
+            if (GetID(ctl) == itemId)
+            {
+              button = (CommandBarButton)ctl;
+              prevPos = ctl.Index;
+              break;
+            }
+          }
+        }
+
+        if (button == null)
+        {
+          // New items go at the end, above Options and About in a top-level menu (id 0); in menu
+          // 8 in front of the last item once it holds more than one.
+          cnt++;
+          if (GetID(menu) == 0)
+            cnt -= menuOffs;
+          if (GetID(menu) == 8 && cnt > 1)
+            cnt--;
+          button = (CommandBarButton)items.Add(MsoControlType.msoControlButton, 1, "", cnt, true);
+          button.Style = MsoButtonStyle.msoButtonIconAndCaption;
+          if (hBmp != IntPtr.Zero)
+            SetMenuIcon(button, Image.FromHbitmap(hBmp));
+          SetID(button, itemId);
+          button.BeginGroup = isSepar;
+          button.Click += btnClick;
+          if (itemId == 60901 && GetID(menu) == 0)
+            ((CommandBarButton)menu.Controls[menu.Controls.Count - 1]).BeginGroup = true;
+        }
+        else if (hBmp != IntPtr.Zero && (itemId == 60899 || itemId == 60900))
+        { // Reset his bitmap
+          SetMenuIcon(button, Image.FromHbitmap(hBmp));
+        }
+
+        // Text after a tab is the shortcut text: "Find\tCtrl+F" gives "Find" and "Ctrl+F".
+        int tab = itemName.IndexOf('\t');
+        if (tab < 0)
+          button.Caption = itemName;
+        else
+        {
+          button.Caption = itemName.Substring(0, tab);
+          button.ShortcutText = itemName.Substring(tab + 1);
+        }
+        button.Enabled = (itemState & (0x1|0x2)) == 0;
+        if (!newCmd)
           button.State = (itemState & 0x8) == 0 ? MsoButtonState.msoButtonUp : MsoButtonState.msoButtonDown;
       }
       catch { }
@@ -576,7 +656,8 @@ namespace SytaFen
             if (GetID(menu) == 0)
               menu.Delete(false);
           }
-          btns.Clear();
+          if (btns != null)
+            btns.Clear();
           menus.Clear();
         }
         catch { }

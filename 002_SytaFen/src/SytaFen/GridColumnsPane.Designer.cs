@@ -85,6 +85,7 @@ namespace SytaFen
             this.rbRegularExpr.TabIndex = 5;
             this.rbRegularExpr.Text = "Regular expression";
             this.rbRegularExpr.UseVisualStyleBackColor = true;
+            this.rbRegularExpr.CheckedChanged += new System.EventHandler(this.RbStartWith_CheckedChanged);
             // 
             // rbContains
             // 
@@ -95,6 +96,7 @@ namespace SytaFen
             this.rbContains.TabIndex = 4;
             this.rbContains.Text = "Contains";
             this.rbContains.UseVisualStyleBackColor = true;
+            this.rbContains.CheckedChanged += new System.EventHandler(this.RbStartWith_CheckedChanged);
             // 
             // rbStartWith
             // 

@@ -169,8 +169,10 @@ namespace SytaFen
 
         private void RbStartWith_CheckedChanged(object sender, EventArgs e)
         {
-            // All three radio buttons share this handler, so the sender decides the method;
-            // unchecking one button also fires it, which resolves to the same choice.
+            // All three radio buttons share this handler, so the sender decides the method; the
+            // button losing the check fires it too and is skipped.
+            if (!((RadioButton)sender).Checked)
+                return;
             if (sender == rbStartWith)
             {
                 IntMatchMethod = 0;

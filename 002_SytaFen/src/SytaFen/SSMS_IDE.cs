@@ -82,7 +82,7 @@ namespace SytaFen
 					OEAssembly = "SytaFen.Ssms2017";
 				else if (ssmsYear >= 2015)
 				{
-					FileVersionInfo ver = Process.GetCurrentProcess().MainModule.FileVersionInfo;
+					FileVersionInfo ver = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo;
 					if (ver.FileMinorPart <= 130 && ver.ProductBuildPart < 13000)
 					{
 						// SSMS2016 RC0 may be: 13.0.116.45

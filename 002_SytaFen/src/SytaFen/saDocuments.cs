@@ -16,7 +16,7 @@ namespace SytaFen
 		/// The event-source fields are held here so the handlers stay attached as long as this
 		/// object lives.
 		/// </summary>
-		private _DTE dte;
+		private DTE dte;
 		private SolutionEvents _solnEvents;
 		private DocumentEvents _docEvents;
 		private WindowEvents _winEvents;

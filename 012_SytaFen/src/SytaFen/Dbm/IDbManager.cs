@@ -13,6 +13,21 @@ namespace SytaFen.Dbm
   }
 
   /// <summary>
+  /// Results of SetConn and Execute as DbManager returns them; the DBM_OPTION bits are OR-ed into
+  /// the SetConn result for debugging only.
+  /// </summary>
+  public static class DBM_DBTYPE { public const int SQL_SERVER = ConnTypes.SQLSERVER; }
+  public enum DBM_RESULT { CONN_INTERCEPTED = 1 }
+  public enum DBM_WARNINGS { RESULT_BROKEN = 2 }
+  public enum DBM_OPTION { NO_CONNECTION = 0, SET_CONN_CB = 2, CALL_CONNECT = 4, CALL_CONNECT_2 = 8, USE_QECONN = 16 }
+
+  /// <summary>
+  /// descType values of DescPrepare that parse on the editor's own connection. The native core's
+  /// numbers are not known here: these are two that DescPrepare gives no other meaning.
+  /// </summary>
+  public enum CMP_PHASE { PARSE_FULL = 5, PARSE_ERRS_ONLY = 6 }
+
+  /// <summary>
   /// Fixed numeric codes, presumably shared with native code through the int rawSt parameters, so
   /// existing values must not be renumbered.
   /// </summary>
