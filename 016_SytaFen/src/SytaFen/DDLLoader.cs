@@ -81,7 +81,7 @@ namespace SytaFen
                         if (i == 0)
                         {
                             // embedded assemblies
-                            String pathSMO = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\SMO\\";
+                            String pathSMO = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "SMO" + Path.DirectorySeparatorChar;
                             pathSmo = pathSMO + "Microsoft.SqlServer.Smo.dll";
                             pathCI = pathSMO + "Microsoft.SqlServer.ConnectionInfo.dll";
                             // Dependent Microsoft.SqlServer assemblies must also come from the
@@ -196,7 +196,7 @@ namespace SytaFen
                 String name = args.Name;
                 if (name.StartsWith("Microsoft.SqlServer."))
                 {
-                    String pathSMO = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\SMO\\";
+                    String pathSMO = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "SMO" + Path.DirectorySeparatorChar;
                     name = name.Substring(0, name.IndexOf(',')) + ".dll";
                     name = pathSMO + name;
                     return Assembly.LoadFrom(name);

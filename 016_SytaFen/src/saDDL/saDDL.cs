@@ -119,8 +119,10 @@ namespace saDDL
 
             try
             {
-                // Script text goes out in the system code page instead of the console default.
-                Console.OutputEncoding = System.Text.Encoding.Default;
+                // Script text goes out in the system code page instead of the console default;
+                // a UTF-8 one (Mono) goes without the byte order mark, which would lead the script.
+                Console.OutputEncoding = System.Text.Encoding.Default.CodePage == 65001
+                    ? new System.Text.UTF8Encoding(false) : System.Text.Encoding.Default;
                 GetDDL();
             }
             catch (Exception e)

@@ -1,0 +1,10 @@
+SET ANSI_NULLS ON
+GO
+SET QUOTED_IDENTIFIER ON
+GO
+CREATE VIEW [dbo].[ActiveCustomers]
+AS
+SELECT Id, Name COLLATE SQL_Latin1_General_CP1_CI_AS AS Name
+FROM dbo.Customer
+WHERE Active = 1
+GO
