@@ -21,7 +21,7 @@ namespace NSlookup
 		{
 			SytaFenant = ASytaFenant;
 
-			for (int i = 0; i < SytaFenant.Editor.PaneCount - 1; i++)
+			for (int i = 0; i < SytaFenant.Editor.PaneCount; i++)
 			{
 				IPane thisPane = SytaFenant.Editor.GetPane(i);
 				// The grid pane is the one whose window handle matches the context's object ID.
@@ -47,9 +47,9 @@ namespace NSlookup
 			{
 				outputPane = new NSLookUpOutputPane();
 				// Clearing the static reference when the window dies makes the next message create
-				// and dock a new pane.
-				outputPane.HandleDestroyed += (obj, arg) => { outputPane.Dispose(); outputPane = null; };
-				paneWnd = SytaFenant.DockForm(outputPane.Handle, PaneDock.Bottom, "");
+				// and dock a new pane. It is cleared before Dispose, which raises HandleDestroyed again.
+				outputPane.HandleDestroyed += (obj, arg) => { var pane = outputPane; outputPane = null; if (pane != null) pane.Dispose(); };
+				paneWnd = SytaFenant.DockForm(outputPane.Handle, PaneDock.panDockBottom, "");
 			}
 			else
 			{

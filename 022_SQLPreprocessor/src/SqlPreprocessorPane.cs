@@ -16,7 +16,7 @@ namespace SQLPreprocessor
 	  : base()
 	{
 	  InitializeComponent();
-	  Init(SytaFenant, PaneDock.BottonAndRight);
+	  Init(SytaFenant, PaneDock.panDockRight);
 
 	  int count;
 	  // If count is missing or not a number, no global defines are loaded.
@@ -102,7 +102,7 @@ namespace SQLPreprocessor
 	{
 	  // Accepts both "dbver('8.1')" and "dbver '8.1'". The parser is left on the last token of the
 	  // term.
-	  bool enclosed = parser.Next() == TokenType.tkDelimeter && parser.Token.Text == "(";
+	  bool enclosed = parser.Next() == TokenType.Symbol && parser.Token.Text == "(";
 	  if (enclosed) parser.Next();
 	  Token result = new Token(parser.Token);
 	  if (enclosed) parser.Next();
@@ -115,8 +115,8 @@ namespace SQLPreprocessor
 	  // A defined variable wins over the literal. An unknown identifier is compared as its own
 	  // text.
 	  if (v != null) return v.Value ?? String.Empty;
-	  else if (parser.Token.type == TokenType.tkString) return parser.Token.UnquotedText;
-	  else if (parser.Token.type == TokenType.tkIdentifier) return parser.Token.Text;
+	  else if (parser.Token.type == TokenType.String) return parser.Token.UnquotedText;
+	  else if (parser.Token.type == TokenType.Ident || parser.Token.type == TokenType.Number) return parser.Token.Text;
 	  else if (skipEval) return ""; else throw new Exception(String.Format("Preprocessor variable {0} not found", parser.Token.Text));
 	}
 
@@ -138,7 +138,7 @@ namespace SQLPreprocessor
 			var tknv = GetTokenInBracket(parser);
 			if (!skipEval)
 			{
-			  if (tknv.type != TokenType.tkString) throw new Exception("Parameter must be string constant");
+			  if (tknv.type != TokenType.String) throw new Exception("Parameter must be string constant");
 			  var svn = tknv.UnquotedText;
 			  int p = svn.IndexOf('.');
 			  // Packs "major.minor" as major << 16 | minor so one comparison against ServerVsn
@@ -152,7 +152,7 @@ namespace SQLPreprocessor
 			var tknd = GetTokenInBracket(parser);
 			switch (tknd.type)
 			{
-			  case TokenType.tkIdentifier: result = !skipEval && FindVar(tknd) != null; break;
+			  case TokenType.Ident: result = !skipEval && FindVar(tknd) != null; break;
 			  default: throw new Exception("Not valid identifier");
 			}
 			break;
@@ -184,7 +184,7 @@ namespace SQLPreprocessor
 	  if (not && !skipEval) result = !result;
 
 	  parser.Next();
-	  while (parser.Token.type != TokenType.tkEof)
+	  while (parser.Token.type != TokenType.Eof)
 	  {
 		switch (parser.Token.Text.ToLower())
 		{
@@ -264,21 +264,21 @@ namespace SQLPreprocessor
 	  int skippingLevel = 0, levelStack = 0;
 	  var ifStateStack = new Stack<bool>();
 
-	  while (parser.Next() != TokenType.tkEof)
+	  while (parser.Next() != TokenType.Eof)
 	  {
 		// While skipping, non-comment tokens are blanked, but comments still reach the switch so
 		// nested IF/ENDIF keep levelStack in step.
-		if (skippingLevel > 0 && parser.Token.type != TokenType.tkComment) ClearText(resultSql, parser.Token.pos + offset, parser.Token.length); else
+		if (skippingLevel > 0 && parser.Token.type != TokenType.Comment) ClearText(resultSql, parser.Token.pos + offset, parser.Token.length); else
 		switch (parser.Token.type)
 		{
-		  case TokenType.tkComment:
+		  case TokenType.Comment:
 			var comment = parser.Token.UnquotedText;
-			if (comment.Substring(0, 1) != "#") break;
+			if (!comment.StartsWith("#")) break;
 
 			try
 			{
-			  SQLParser cmdPreproc = new SQLParser(comment.Substring(1), DbType.Generic);
-			  if (cmdPreproc.Next() == TokenType.tkIdentifier)
+			  SQLParser cmdPreproc = new SQLParser(comment.Substring(1));
+			  if (cmdPreproc.Next() == TokenType.Ident)
 			  {
 				var cmd = cmdPreproc.Token.Text.ToLower();
 				switch (cmd)
@@ -286,30 +286,30 @@ namespace SQLPreprocessor
 				  case "def":
 				  case "define":
 					{
-					  if (cmdPreproc.Next() != TokenType.tkIdentifier)
+					  if (skippingLevel > 0) break;
+					  if (cmdPreproc.Next() != TokenType.Ident)
 					  {
 						LogMessage(cmd.ToUpper() + " directive must have single identifier parameter", LogType.Error);
 						break;
 					  }
 
+					  // A redefined variable gets a new entry, so a global define keeps its value.
 					  vd = FindVar(cmdPreproc);
-					  if (vd == null)
-					  {
-						vd = new VarData();
-						locVars.Add(vd);
-					  }
+					  if (vd != null) locVars.Remove(vd);
+					  vd = new VarData();
+					  locVars.Add(vd);
 
 					  var macroPos = cmdPreproc.Token.pos;
 					  cmdPreproc.Next();
 					  if (cmdPreproc.Token.IsEqv("("))
 					  {
-						while (cmdPreproc.Next() != TokenType.tkEof && !cmdPreproc.Token.IsEqv(")")) ;
+						while (cmdPreproc.Next() != TokenType.Eof && !cmdPreproc.Token.IsEqv(")")) ;
 						cmdPreproc.Next();
 					  }
 					  // The name keeps its parameter list, as in "M(a,b)". Ident strips it for
 					  // lookups, and GetParams reads it back.
 					  vd.Name = cmdPreproc.SQL.Substring(macroPos, cmdPreproc.Token.pos - macroPos).Trim();
-					  if (cmdPreproc.Token.type == TokenType.tkEof) vd.Value = String.Empty;
+					  if (cmdPreproc.Token.type == TokenType.Eof) vd.Value = String.Empty;
 					  else vd.Value = SQLPreProcess(cmdPreproc.SQL.Substring(cmdPreproc.Token.pos).Trim());
 					  LogMessage("Define variable '" + vd.Name + "'", LogType.Info, parser.CurentLine);
 					  break;
@@ -317,7 +317,8 @@ namespace SQLPreprocessor
 
 				  case "undef":
 				  case "undefine":
-					if (cmdPreproc.Next() == TokenType.tkIdentifier)
+					if (skippingLevel > 0) break;
+					if (cmdPreproc.Next() == TokenType.Ident)
 					{
 					  vd = FindVar(cmdPreproc); if (vd != null)
 					  {
@@ -336,7 +337,7 @@ namespace SQLPreprocessor
 					  levelStack++;
 					  if (skippingLevel == 0)
 					  {
-						bool state = cmdPreproc.Next() == TokenType.tkIdentifier && FindVar(cmdPreproc) != null;
+						bool state = cmdPreproc.Next() == TokenType.Ident && FindVar(cmdPreproc) != null;
 						ifStateStack.Push(state);
 						if (!state) skippingLevel = levelStack;
 					  }
@@ -348,7 +349,7 @@ namespace SQLPreprocessor
 					  levelStack++;
 					  if (skippingLevel == 0)
 					  {
-						bool state = cmdPreproc.Next() != TokenType.tkIdentifier || FindVar(cmdPreproc) == null;
+						bool state = cmdPreproc.Next() != TokenType.Ident || FindVar(cmdPreproc) == null;
 						ifStateStack.Push(state);
 						if (!state) skippingLevel = levelStack;
 					  }
@@ -421,7 +422,8 @@ namespace SQLPreprocessor
 					break;
 
 				  case "include":
-					if (cmdPreproc.Next() == TokenType.tkString)
+					if (skippingLevel > 0) break;
+					if (cmdPreproc.Next() == TokenType.String)
 					{
 					  var fileName = cmdPreproc.Token.UnquotedText;
 					  try
@@ -462,7 +464,7 @@ namespace SQLPreprocessor
 
 			break;
 
-		  case TokenType.tkIdentifier:
+		  case TokenType.Ident:
 			vd = FindVar(parser);
 			if (vd == null) break;
 			try
@@ -486,8 +488,8 @@ namespace SQLPreprocessor
 				{
 				  switch (parser.Next())
 				  {
-					case TokenType.tkEof: throw new Exception("Enexpected and of text");
-					case TokenType.tkDelimeter:
+					case TokenType.Eof: throw new Exception("Enexpected and of text");
+					case TokenType.Symbol:
 					  var delim = parser.Token.Text;
 					  if (delim == "(") deph++;
 					  if (delim == ")") deph--;
@@ -564,9 +566,9 @@ namespace SQLPreprocessor
 		var parser = new SQLParser(Name.Substring(p));
 		parser.Next();
 		var result = new List<string>();
-		while (parser.Next() != TokenType.tkEof)
+		while (parser.Next() != TokenType.Eof)
 		{
-		  if (parser.Token.type != TokenType.tkIdentifier) throw new Exception("Invalid macro argument");
+		  if (parser.Token.type != TokenType.Ident) throw new Exception("Invalid macro argument");
 		  result.Add(parser.Token.Text);
 		  parser.Next(); if (parser.Token.IsEqv(")")) break;
 		  if (!parser.Token.IsEqv(",")) throw new Exception("Unexpected separator");
