@@ -209,8 +209,9 @@ namespace SytaFen.Mso
                         //удаляем лишние пункты из менюшек
                         foreach (Microsoft.Office.Core.CommandBarPopup menu in menus)
                             if (menu.HelpContextId == n)
-                                foreach (Microsoft.Office.Core.CommandBarControl ctl in menu.Controls)
-                                    if (ctl.HelpContextId > 65535) ctl.Delete(false);
+                                // From the end: each delete shifts the later indexes.
+                                for (int i = menu.Controls.Count; i > 0; i--)
+                                    if (menu.Controls[i].HelpContextId > 65535) menu.Controls[i].Delete(false);
                         break;
                     }
                     break;

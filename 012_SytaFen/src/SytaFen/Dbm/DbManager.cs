@@ -353,6 +353,8 @@ namespace SytaFen.Dbm
                 object notice = _noticeFld.GetValue(args);
                 ErrToBuf(0, 2, notice.ToString(), "", 0);
                 }
+            // Npgsql 3 and later expose the notice as a property instead.
+            else ErrToBuf(0, 2, REF.GetPropStr(REF.GetProp(args, "Notice"), "MessageText"), "", 0);
             }
 
         FieldInfo _noticeFld;
@@ -950,7 +952,7 @@ namespace SytaFen.Dbm
                 defBuf = buf;
                 defRowSize = rowSize;
                 }
-            else col = rowSize;
+            else col = defCnt;
             // Example: with defBuf at 0x1000 and this column's buffer at 0x1010, the stored offset
             // is 16, applied to every fetched row.
             defArr[col, 0] = (int)((long) buf - (long) defBuf);
@@ -1593,23 +1595,26 @@ namespace SytaFen.Dbm
                     rt = RawStrorage.rsCHAR;
 
                 rawId   = (int) rt;
-                colSize = idxSize!= -1 ? (int) row[idxSize]: 0;
-                isNull  = idxNull != -1 ? (bool) row[idxNull]: false;
+                // Providers may leave schema cells DBNull (Npgsql does for AllowDBNull).
+                colSize = idxSize!= -1 && row[idxSize] is int ? (int) row[idxSize]: 0;
+                isNull  = idxNull != -1 && row[idxNull] is bool ? (bool) row[idxNull]: false;
                 colName = dr.GetName(colId);
 
                 if (colName.Length == 0) colName = @"(No name)";
 
-                if (colSize != 0 && (dataType.Contains("CHAR") || dataType.Contains("BINARY") ||(dataType.Equals("BIT") &&
+                // A type name that already carries its size or precision (Npgsql) is kept as is,
+                // and so is one whose size or precision is unknown (-1 and 0 from Npgsql).
+                if (colSize > 0 && !dataType.EndsWith(")") && (dataType.Contains("CHAR") || dataType.Contains("BINARY") ||(dataType.Equals("BIT") &&
                 	(_dbType == 7 || _dbType == 8 || _dbType == 2))))
                     {
-                    bool isLong = idxLong != -1 ? (bool) row[idxLong]: false;
+                    bool isLong = idxLong != -1 && row[idxLong] is bool ? (bool) row[idxLong]: false;
                     if (isLong) dataType += "(MAX)";
                     else        dataType += "(" + colSize + ")";
                     }
                 else
                 if (dataType.StartsWith("DEC") || dataType.StartsWith("NUM"))
                     {
-                    if (idxPresic != -1 && idxScale != -1)
+                    if (!dataType.EndsWith(")") && idxPresic != -1 && idxScale != -1 && row[idxPresic].ToString() != "0")
                         dataType += "(" + row[idxPresic].ToString() + "," + row[idxScale].ToString() + ")";
                     }
 
@@ -1788,7 +1793,8 @@ namespace SytaFen.Dbm
             DbManager d = new DbManager();
             d._dbType           = _dbType;
             d.connected         = connected;
-            d.intercepted       = intercepted;
+            // The clone owns the connection it opens, even when this one was adopted.
+            d.intercepted       = false;
             d.ignoreBrokenConn  = ignoreBrokenConn;
             d._codePage			= _codePage;
             if (conn != null && conn is ICloneable)

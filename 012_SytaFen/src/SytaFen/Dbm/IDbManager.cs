@@ -70,7 +70,9 @@ namespace SytaFen.Dbm
   };
 
   //----------------------
-  [InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown),
+  // ComImport: the implementer is always the native core, and on Mono a native object casts
+  // only to a ComImport interface.
+  [ComImport, InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown),
   Guid("D32B363E-290A-460A-93E9-105813A1A738")]
   public interface IDbManagerFetch {
     /// <summary>
