@@ -12,7 +12,7 @@ namespace SytaFen.Ase {
   /// <summary>
   /// pos is a raw address that must point to at least 16 writable bytes.
   /// </summary>
-  int GetCurSel (IntPtr wnd, int pos);
+  int GetCurSel (IntPtr wnd, IntPtr pos);
   void SetCurSel (IntPtr wnd, int sPos, int ePos);
 
   int GetLineCount(IntPtr wnd);

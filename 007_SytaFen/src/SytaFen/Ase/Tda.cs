@@ -105,12 +105,6 @@ namespace SytaFen.Ase {
    IntPtr pSelfIntf = IntPtr.Zero;
 
    public ToadDocumentManager() {}
-   /// <summary>
-   /// Releases the reference that Init added with GetIUnknownForObject.
-   /// </summary>
-   ~ToadDocumentManager() {
-    if (pSelfIntf != IntPtr.Zero) { Marshal.Release(pSelfIntf); }
-   }
 
    private object mainForm = null;
    private IList docList = null;
@@ -120,7 +114,7 @@ namespace SytaFen.Ase {
     mainForm = Control.FromHandle(mainWnd);
     if (mainForm != null && mainForm.GetType().ToString() == "Quest.Toad.Gui.MainForm") {
      docList = (IList) REF.GetProp(mainForm, "Documents", ref _Documents);
-     // The returned IUnknown holds a reference, and the finalizer releases it.
+     // The returned IUnknown holds a reference, which the caller owns and releases.
      pSelfIntf = Marshal.GetIUnknownForObject(this);
      return pSelfIntf;
     }
