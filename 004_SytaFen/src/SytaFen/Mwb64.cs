@@ -210,7 +210,7 @@ namespace SytaFen {
                     ContextMenuStrip cms = (ContextMenuStrip)REF.GetProp(e, "ContextMenuStrip");
                     // The Contains and first-item text checks keep the entry from being inserted
                     // again when the same context menu is revisited.
-                    if (cms != null && !cms.Items.Contains(saMenuCtx) && cms.Items[0].Text != "SQL Assistant") {
+                    if (cms != null && !cms.Items.Contains(saMenuCtx) && (cms.Items.Count == 0 || cms.Items[0].Text != "SQL Assistant")) {
                         cms.Items.Insert(0, new ToolStripSeparator());
                         cms.Items.Insert(0, saMenuCtx);
                     }
