@@ -7,7 +7,6 @@ using System.ComponentModel.Design;
 using System.Collections;
 using System.Runtime.InteropServices;
 using EnvDTE;
-using Microsoft.SqlServer.Management.SqlStudio.Explorer;
 using Microsoft.SqlServer.Management.UI.VSIntegration;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer;
 
@@ -420,7 +419,7 @@ namespace SytaFen
           re = new Regex(@"^Server\[@Name='(?<Server>[^']*)'\]/Database\[@Name='(?<Database>[^']*)'\]/DdlTrigger\[@Name='(?<Object>[^']*)'\]$");
         }
 				else if (oType >= DbObjectType.otDatabase) {
-					re = new Regex(@"^Server\[@Name='(?<Server>[^']*)'\]/Database\[@Name='(?<Database>[^']*)'\]$");
+					re = new Regex(@"^Server\[@Name='(?<Server>[^']*)'\]/Database\[@Name='(?<Database>[^']*)'\](/Folder\[[^\]]*\])?$");
 				}
         else if (oType == DbObjectType.otColumn || oType == DbObjectType.otParam)
         {
@@ -437,7 +436,7 @@ namespace SytaFen
         // than null, so a table command gets Column == "" and a database command gets empty Object
         // and Schema.
         Match m = re.Match(node.Context);
-        if (m != null)
+        if (m.Success)
         {
           OECommand cmd = new OECommand();
           cmd.Server = m.Groups["Server"].Value;
@@ -545,64 +544,4 @@ namespace SytaFen
       }
     }
   } // saMenuItem
-
-  class SsmsOE
-  {
-    ObjectExplorerService objectExplorer;
-    public SsmsOE()
-    {
-      try
-      {
-        objectExplorer = (ObjectExplorerService)ServiceCache.ServiceProvider.GetService(typeof(IObjectExplorerService));
-        int numSelected;
-        INodeInformation[] nodes;
-        objectExplorer.GetSelectedNodes(out numSelected, out nodes);
-        // The tree control is not public, so it is reached through the non-public Tree property;
-        // if that property is absent pi is null and the failure lands in the catch below, leaving
-        // the handlers uninstalled.
-        PropertyInfo pi = objectExplorer.GetType().GetProperty("Tree",
-            BindingFlags.NonPublic | BindingFlags.Instance);
-        TreeView tv = (TreeView)pi.GetValue(objectExplorer, new object[] { });
-
-        // The tree swaps its context menu strip whenever a node's menu is about to appear, which
-        // is the moment to attach our submenu for the current selection.
-        tv.ContextMenuStripChanged += new EventHandler(_tree_ContextMenuStripChanged);
-      }
-      catch (Exception e)
-      {
-        saMenuItem.LogError(e, "Install object explorer handlers");
-      }
-    }
-    void _tree_ContextMenuStripChanged(object sender, EventArgs e)
-    {
-      saMenuItem.DefineMenu(objectExplorer, typeof(oeMenuItem));
-    }
-  } // SsmsOE
-
-  class saToolStripMenuItem : ToolStripMenuItem
-  {
-    bool ignore;
-    protected override void OnPaint(PaintEventArgs e)
-    {
-      base.OnPaint(e);
-      // The extra image is drawn over the item 36 pixels from the left and 5 from the top of the
-      // clip rectangle, after the base paint so it is not painted over.
-      e.Graphics.DrawImage(Resources_Ssms.CtxMenu, new Rectangle(e.ClipRectangle.Left + 36, e.ClipRectangle.Top + 5, Resources_Ssms.CtxMenu.Width, Resources_Ssms.CtxMenu.Height));
-    }
-    protected override void OnLayout(LayoutEventArgs e)
-    {
-      base.OnLayout(e);
-      // Removing and reinserting the item raises layout again on this same item; the flag stops
-      // that from recursing and means the move happens only once per item.
-      if (ignore)
-        return;
-      ignore = true;
-      ContextMenuStrip ctxMenu = (ContextMenuStrip)Owner;
-      // The item is moved to the top of the context menu and followed by a separator. It is
-      // inserted after the separator at index 0, so it ends up above it.
-      ctxMenu.Items.Remove(this);
-      ctxMenu.Items.Insert(0, new ToolStripSeparator());
-      ctxMenu.Items.Insert(0, this);
-    }
-  }
 }
