@@ -2,9 +2,11 @@
 // (DTE, Document, Window, CommandBar, ...): a transparent proxy that takes any such interface and
 // answers each call from the member of the same name and argument count on a plain object of the
 // host's (a property X from get_X/set_X, an event from add_X/remove_X), wrapping what it returns
-// into the interface the call declares.
+// into the interface the call declares. A host object has one proxy, equal only to itself, as a
+// COM object has one identity.
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -13,6 +15,7 @@ namespace DteStandIn
 {
   public class HostObject : RealProxy, IRemotingTypeInfo
   {
+    static readonly ConditionalWeakTable<object, object> proxies = new ConditionalWeakTable<object, object>();
     readonly object target;
 
     HostObject(Type type, object target) : base(type)
@@ -29,7 +32,7 @@ namespace DteStandIn
     {
       if (target == null || !type.IsInterface || type.IsInstanceOfType(target))
         return target;
-      return new HostObject(type, target).GetTransparentProxy();
+      return proxies.GetValue(target, t => new HostObject(type, t).GetTransparentProxy());
     }
 
     // The host object behind a proxy (the object itself if it is none).
@@ -52,10 +55,16 @@ namespace DteStandIn
       IMethodCallMessage call = (IMethodCallMessage)msg;
       MethodInfo called = (MethodInfo)call.MethodBase;
       object[] args = call.Args;
+      if (called.Name == "Equals" && args.Length == 1)
+        return new ReturnMessage(target.Equals(Target(args[0])), args, args.Length, call.LogicalCallContext, call);
       foreach (MethodInfo m in target.GetType().GetMethods())
       {
         if (m.Name != called.Name || m.GetParameters().Length != args.Length)
           continue;
+        // An optional argument the caller left out comes as Missing: the host object sees null.
+        for (int i = 0; i < args.Length; i++)
+          if (args[i] == Missing.Value)
+            args[i] = null;
         try
         {
           object result = m.Invoke(target, args);
