@@ -23,6 +23,10 @@ namespace SsmsHost
     // Null when the assembly serves no menus.
     public static Core Start(Assembly addIn, IntPtr window)
     {
+      // An add-in with a start-up hook (IsaDTEInit) is started through it first, as the core does.
+      Type init = addIn.GetTypes().FirstOrDefault(t => t.IsClass && t.GetInterface("SytaFen.IsaDTEInit") != null);
+      if (init != null)
+        Console.WriteLine("IsaDTEInit.Initialize: " + init.GetInterface("SytaFen.IsaDTEInit").GetMethod("Initialize").Invoke(Activator.CreateInstance(init), null));
       Type type = addIn.GetTypes().FirstOrDefault(t => t.IsClass && t.GetInterface("SytaFen.IBars") != null);
       if (type == null)
         return null;

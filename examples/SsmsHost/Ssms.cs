@@ -69,6 +69,7 @@ namespace SsmsHost
       Version = ssms2005 ? "2005.090.5000.00" : version == "2012" ? "2011.110.3000.0" : version;
       FileName = @"C:\Program Files\Microsoft SQL Server Management Studio\Common7\IDE\" + (ssms2005 ? "SqlWb.exe" : "Ssms.exe");
       Dte = HostObject.Wrap<EnvDTE._DTE>(this);
+      Shell.Site(Dte);
       cache = Type.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache, " + package, true);
       Register();
     }
@@ -95,7 +96,7 @@ namespace SsmsHost
       if (com != null)
       {
         Array custom = new object[0];
-        com.OnConnection(Dte, Extensibility.ext_ConnectMode.ext_cm_Startup, HostObject.Wrap<AddIn>(new AddInInstance(this)), ref custom);
+        com.OnConnection(Dte, Extensibility.ext_ConnectMode.ext_cm_Startup, HostObject.Wrap<AddIn>(new AddInInstance(this) { ProgID = type, Object = addIn }), ref custom);
         com.OnStartupComplete(ref custom);
       }
       return addIn;
@@ -161,6 +162,7 @@ namespace SsmsHost
     public object Windows { get { return this; } }
     public object Documents { get { return new DocumentList(this); } }
     public object CommandBars { get { return HostObject.Wrap<CommandBars>(Bars); } }
+    public object Commands { get; } = new NamedCommands();
     public QueryWindow ActiveDocument { get; internal set; }
     public object MainWindow { get { return new AddInInstance(this); } }
 
@@ -205,6 +207,9 @@ namespace SsmsHost
     }
 
     public object DTE { get { return host.Dte; } }
+    // The connected add-in and its name (the type's).
+    public string ProgID { get; set; }
+    public object Object { get; set; }
     public object LinkedWindows { get { return this; } }
 
     public void Add(object window)

@@ -656,8 +656,7 @@ namespace SytaFen
             if (GetID(menu) == 0)
               menu.Delete(false);
           }
-          if (btns != null)
-            btns.Clear();
+          btns.Clear();
           menus.Clear();
         }
         catch { }

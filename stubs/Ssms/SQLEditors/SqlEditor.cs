@@ -2,7 +2,8 @@
 // window: a text editor over its results pane) and the result grids with their storage, with
 // the private fields the add-ins reach by name (m_sqlResultsControl, m_gridResultsPage,
 // firstGridPanel, m_gridContainers, m_grid, m_schemaTable). The host gives each result set's
-// columns and rows (SqlTypes values); no query runs.
+// columns and rows (SqlTypes values); no query runs. The editor's connection (m_connection, which
+// Connect opens) is any open or closed IDbConnection the host gives it.
 using System;
 using System.Collections;
 using System.Data;
@@ -16,11 +17,28 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.Editors
   {
     public readonly TextBox Editor = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both };
     readonly SqlResultsControl m_sqlResultsControl = new SqlResultsControl();
+    // The editor's own connection, given by the host.
+    IDbConnection m_connection;
 
     public SqlScriptEditorControl()
     {
       Controls.Add(Editor);
       Controls.Add(m_sqlResultsControl.m_gridResultsPage);
+    }
+
+    public IDbConnection Connection { get { return m_connection; } set { m_connection = value; } }
+
+    // SSMS's connect of the editor: opens its connection.
+    public void Connect()
+    {
+      if (m_connection.State != ConnectionState.Open)
+        m_connection.Open();
+    }
+
+    // The type's name, as SSMS's editor control answers.
+    public override string ToString()
+    {
+      return GetType().FullName;
     }
 
     // Shows a result set in a new grid below the others.
