@@ -18,61 +18,20 @@ namespace Ssms.Tests
   // The SSMS 19+ add-in (018) as the SSMS host example runs it: SSMS connects SmsAddinWPF at start
   // (once per process, as SSMS_IDE keeps its state), the native core stand-in fills the menus
   // through CSmsAddin17 and receives what the clicks and the document manager hand it.
-  public class SmsAddin17Tests : IDisposable
+  public class SmsAddin17Tests : SsmsAddInTests
   {
-    const string Grid = "SQL Results Grid Tab Context";
-    static readonly string[] started;
-    static readonly SsmsHost.Ssms host;
-    static readonly QueryWindow query;
-    static readonly GridResultsGrid grid;
-    static readonly Core core;
-    // The product's popup and tool bar, named as the add-in names them.
-    static readonly string Product;
-    readonly string log = Path.GetTempFileName();
-
-    [DllImport("SytaFen.dll")] static extern IntPtr FetchObjNew(int[] colTypes, int count);
-    [DllImport("SytaFen.dll")] static extern int FetchObjRecord(IntPtr obj);
+    static Core core;
 
     static SmsAddin17Tests()
     {
-      string log = Path.GetTempFileName();
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host = new SsmsHost.Ssms("2012");
-      host.LoadAddIn("SytaFen.SmsAddin17", "SytaFen.SmsAddinWPF");
-      core = Core.Start(typeof(CSmsAddin17).Assembly, (IntPtr)77);
-      Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
-      query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name, Amount from dbo.Orders");
-      grid = query.AddResults(new[] {
-          new ResultColumn { Name = "Id", TypeName = "int", Size = 4 },
-          new ResultColumn { Name = "Name", TypeName = "nvarchar", Size = 50, AllowDBNull = true },
-          new ResultColumn { Name = "Amount", TypeName = "decimal", Precision = 10, Scale = 2 } },
-        new object[] { new SqlInt32(1), new SqlString("Ann"), new SqlDecimal(12.5m) },
-        new object[] { new SqlInt32(2), SqlString.Null, new SqlDecimal(7m) },
-        new object[] { new SqlInt32(3), new SqlString("Bob"), new SqlDecimal(30.25m) });
-      started = File.ReadAllLines(log);
-      File.Delete(log);
-    }
-
-    public SmsAddin17Tests()
-    {
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host.Register();
-      query.Activate();
-    }
-
-    public void Dispose()
-    {
-      File.Delete(log);
-    }
-
-    string[] Records(string export)
-    {
-      return File.ReadAllLines(log).Where(l => l.StartsWith(export + " ")).ToArray();
-    }
-
-    static void Click(string bar, params string[] captions)
-    {
-      host.Bars.Find(bar).Find(captions).Execute();
+      Start(() =>
+      {
+        host = new SsmsHost.Ssms("2012");
+        host.LoadAddIn("SytaFen.SmsAddin17", "SytaFen.SmsAddinWPF");
+        core = Core.Start(typeof(CSmsAddin17).Assembly, (IntPtr)77);
+        Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
+        OpenOrders();
+      });
     }
 
     // SSMS 19+ connects the COM add-in: it finds ServiceCache, loads the Object Explorer add-in of
@@ -206,18 +165,6 @@ namespace Ssms.Tests
                            "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37",
                            "FetchRow count=5 buf0=31002e003100 buf1=01000000 buf2=49006400 buf3=69006e007400 buf4=00" },
                    File.ReadAllLines(log));
-    }
-
-    static void Fetch(IGridDataCommand command, int rows, Func<string, RawStrorage> raw)
-    {
-      int[] types = Enumerable.Range(0, command.ColumnsCount()).Select(c => (int)raw(command.ColumnType(c))).ToArray();
-      IntPtr fo = FetchObjNew(types, types.Length);
-      for (int i = 0; i < rows; i++)
-      {
-        command.FetchRow(fo);
-        FetchObjRecord(fo);
-      }
-      Marshal.Release(fo);
     }
   }
 }

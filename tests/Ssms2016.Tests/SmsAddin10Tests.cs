@@ -16,54 +16,24 @@ namespace Ssms2016.Tests
   // it through IsaDTEInit.Initialize (the DTE from the Shell's global service provider, which the
   // host sets as VS does), then fills the menus through CSmsAddin10 and receives what the clicks
   // hand it. SSMS 2012 is played: its Object Explorer tier (SytaFen.Ssms2012) is the one built.
-  public class SmsAddin10Tests : IDisposable
+  public class SmsAddin10Tests : SsmsAddInTests
   {
-    const string Grid = "SQL Results Grid Tab Context";
-    static readonly string[] started;
-    static readonly SsmsHost.Ssms host;
-    static readonly QueryWindow query;
-    static readonly GridResultsGrid grid;
-    static readonly Core core;
-    static readonly string Product;
-    readonly string log = Path.GetTempFileName();
+    static Core core;
 
     static SmsAddin10Tests()
     {
-      string log = Path.GetTempFileName();
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host = new SsmsHost.Ssms("2012");
-      core = Core.Start(typeof(CSmsAddin10).Assembly, (IntPtr)77);
-      Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
-      query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name from dbo.Orders");
-      grid = query.AddResults(new[] {
-          new ResultColumn { Name = "Id", TypeName = "int", Size = 4 },
-          new ResultColumn { Name = "Name", TypeName = "nvarchar", Size = 50, AllowDBNull = true } },
-        new object[] { new SqlInt32(1), new SqlString("Ann") },
-        new object[] { new SqlInt32(2), new SqlString("Bob") });
-      started = File.ReadAllLines(log);
-      File.Delete(log);
-    }
-
-    public SmsAddin10Tests()
-    {
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host.Register();
-      query.Activate();
-    }
-
-    public void Dispose()
-    {
-      File.Delete(log);
-    }
-
-    string[] Records(string export)
-    {
-      return File.ReadAllLines(log).Where(l => l.StartsWith(export + " ")).ToArray();
-    }
-
-    static void Click(string bar, params string[] captions)
-    {
-      host.Bars.Find(bar).Find(captions).Execute();
+      Start(() =>
+      {
+        host = new SsmsHost.Ssms("2012");
+        core = Core.Start(typeof(CSmsAddin10).Assembly, (IntPtr)77);
+        Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
+        query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name from dbo.Orders");
+        grid = query.AddResults(new[] {
+            new ResultColumn { Name = "Id", TypeName = "int", Size = 4 },
+            new ResultColumn { Name = "Name", TypeName = "nvarchar", Size = 50, AllowDBNull = true } },
+          new object[] { new SqlInt32(1), new SqlString("Ann") },
+          new object[] { new SqlInt32(2), new SqlString("Bob") });
+      });
     }
 
     // Initialize finds the host's DTE through Package.GetGlobalService and hands it to SSMS_IDE,

@@ -23,70 +23,29 @@ namespace SsmsClassic.Tests
   // The classic SSMS add-in (002) as the SSMS host example runs it: SSMS connects CSmsAddin at start
   // (once per process, as SSMS_IDE keeps its state), the core creates its own CSmsAddin for IBars
   // and receives what the clicks, the grid commands and the document manager hand it.
-  public class SmsAddinTests : IDisposable
+  public class SmsAddinTests : SsmsAddInTests
   {
-    const string Grid = "SQL Results Grid Tab Context";
-    static readonly string[] started;
-    static readonly SsmsHost.Ssms host;
-    static readonly object addIn;
-    static readonly QueryWindow query;
-    static readonly GridResultsGrid grid;
-    static readonly IBars bars;
-    // The product's popup and tool bar, named as the add-in names them.
-    static readonly string Product;
-    readonly string log = Path.GetTempFileName();
-
-    [DllImport("SytaFen.dll")] static extern IntPtr FetchObjNew(int[] colTypes, int count);
-    [DllImport("SytaFen.dll")] static extern int FetchObjRecord(IntPtr obj);
+    static object addIn;
+    static IBars bars;
 
     static SmsAddinTests()
     {
-      string log = Path.GetTempFileName();
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host = new SsmsHost.Ssms("2012");
-      addIn = host.LoadAddIn("SytaFen.SmsAddin", "SytaFen.CSmsAddin");
-      query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name, Amount from dbo.Orders");
-      grid = query.AddResults(new[] {
-          new ResultColumn { Name = "Id", TypeName = "int", Size = 4 },
-          new ResultColumn { Name = "Name", TypeName = "nvarchar", Size = 50, AllowDBNull = true },
-          new ResultColumn { Name = "Amount", TypeName = "decimal", Precision = 10, Scale = 2 } },
-        new object[] { new SqlInt32(1), new SqlString("Ann"), new SqlDecimal(12.5m) },
-        new object[] { new SqlInt32(2), SqlString.Null, new SqlDecimal(7m) },
-        new object[] { new SqlInt32(3), new SqlString("Bob"), new SqlDecimal(30.25m) });
-      // The core creates its IBars object and sends the tool bar before the menus.
-      bars = new CSmsAddin();
-      IntPtr icon = new Bitmap(16, 16).GetHbitmap();
-      bars.SetMenuWnd((IntPtr)77);
-      bars.SetToolbarItem("Format", 60915, 0, icon);
-      bars.SetMenuItem("Format\tCtrl+K, Ctrl+F", 0, 0, 60915, 0, 0, icon);
-      bars.SetMenuItem("Code", 0, 1, 60950, 0, 7001, IntPtr.Zero);
-      bars.SetMenuItem("Comment", 7001, 0, 60925, 1, 0, IntPtr.Zero);
-      bars.UpdateMenus((IntPtr)77, true, true, true);
-      Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
-      started = File.ReadAllLines(log);
-      File.Delete(log);
-    }
-
-    public SmsAddinTests()
-    {
-      Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
-      host.Register();
-      query.Activate();
-    }
-
-    public void Dispose()
-    {
-      File.Delete(log);
-    }
-
-    string[] Records(string export)
-    {
-      return File.ReadAllLines(log).Where(l => l.StartsWith(export + " ")).ToArray();
-    }
-
-    static void Click(string bar, params string[] captions)
-    {
-      host.Bars.Find(bar).Find(captions).Execute();
+      Start(() =>
+      {
+        host = new SsmsHost.Ssms("2012");
+        addIn = host.LoadAddIn("SytaFen.SmsAddin", "SytaFen.CSmsAddin");
+        OpenOrders();
+        // The core creates its IBars object and sends the tool bar before the menus.
+        bars = new CSmsAddin();
+        IntPtr icon = new Bitmap(16, 16).GetHbitmap();
+        bars.SetMenuWnd((IntPtr)77);
+        bars.SetToolbarItem("Format", 60915, 0, icon);
+        bars.SetMenuItem("Format\tCtrl+K, Ctrl+F", 0, 0, 60915, 0, 0, icon);
+        bars.SetMenuItem("Code", 0, 1, 60950, 0, 7001, IntPtr.Zero);
+        bars.SetMenuItem("Comment", 7001, 0, 60925, 1, 0, IntPtr.Zero);
+        bars.UpdateMenus((IntPtr)77, true, true, true);
+        Product = host.Bars.Find("MenuBar").Controls.List[4].Caption;
+      });
     }
 
     // SSMS connects the add-in: it finds ServiceCache, loads the Object Explorer add-in of the DTE's
@@ -219,18 +178,6 @@ namespace SsmsClassic.Tests
       Assert.StartsWith("ExecOECommand IGridDataCommand command=0 columns=5 rows=3 name0=", Records("ExecOECommand").Single());
       Fetch(new GridColumns(), 1, t => t == "int" ? RawStrorage.rsINT32 : t == "bit" ? RawStrorage.rsBIT : RawStrorage.rsWCHAR);
       Assert.Equal("FetchRow count=5 buf0=31002e003100 buf1=01000000 buf2=49006400 buf3=69006e007400 buf4=00", Records("FetchRow").Single());
-    }
-
-    static void Fetch(IGridDataCommand command, int rows, Func<string, RawStrorage> raw)
-    {
-      int[] types = Enumerable.Range(0, command.ColumnsCount()).Select(c => (int)raw(command.ColumnType(c))).ToArray();
-      IntPtr fo = FetchObjNew(types, types.Length);
-      for (int i = 0; i < rows; i++)
-      {
-        command.FetchRow(fo);
-        FetchObjRecord(fo);
-      }
-      Marshal.Release(fo);
     }
 
     // The core's IDbManager takes the query editor's own connection (SQLite here), connecting the

@@ -1,0 +1,85 @@
+using System;
+using System.Data.SqlTypes;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
+using SsmsHost;
+using SytaFen;
+using SytaFen.Dbm;
+
+// What the SSMS add-in tests (002, 017, 018) share: the SSMS host with one query window and its
+// result grid, started once per test process (the add-ins keep their state in statics), and the
+// native stand-ins' records, one file per test.
+public abstract class SsmsAddInTests : IDisposable
+{
+  protected const string Grid = "SQL Results Grid Tab Context";
+  protected static string[] started;
+  protected static SsmsHost.Ssms host;
+  protected static SsmsHost.QueryWindow query;
+  protected static GridResultsGrid grid;
+  // The product's popup and tool bar, named as the add-in names them.
+  protected static string Product;
+  protected readonly string log = Path.GetTempFileName();
+
+  [DllImport("SytaFen.dll")] protected static extern IntPtr FetchObjNew(int[] colTypes, int count);
+  [DllImport("SytaFen.dll")] protected static extern int FetchObjRecord(IntPtr obj);
+
+  // Runs the start and keeps what it recorded in started.
+  protected static void Start(Action start)
+  {
+    string file = Path.GetTempFileName();
+    Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", file);
+    start();
+    started = File.ReadAllLines(file);
+    File.Delete(file);
+  }
+
+  // A query window on dbo.Orders with a result grid of three rows, one name NULL.
+  protected static void OpenOrders()
+  {
+    query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name, Amount from dbo.Orders");
+    grid = query.AddResults(new[] {
+        new ResultColumn { Name = "Id", TypeName = "int", Size = 4 },
+        new ResultColumn { Name = "Name", TypeName = "nvarchar", Size = 50, AllowDBNull = true },
+        new ResultColumn { Name = "Amount", TypeName = "decimal", Precision = 10, Scale = 2 } },
+      new object[] { new SqlInt32(1), new SqlString("Ann"), new SqlDecimal(12.5m) },
+      new object[] { new SqlInt32(2), SqlString.Null, new SqlDecimal(7m) },
+      new object[] { new SqlInt32(3), new SqlString("Bob"), new SqlDecimal(30.25m) });
+  }
+
+  // The core pulls rows of a grid command through its fetch object, recording each row's buffers.
+  protected static void Fetch(IGridDataCommand command, int rows, Func<string, RawStrorage> raw)
+  {
+    int[] types = Enumerable.Range(0, command.ColumnsCount()).Select(c => (int)raw(command.ColumnType(c))).ToArray();
+    IntPtr fo = FetchObjNew(types, types.Length);
+    for (int i = 0; i < rows; i++)
+    {
+      command.FetchRow(fo);
+      FetchObjRecord(fo);
+    }
+    Marshal.Release(fo);
+  }
+
+  protected SsmsAddInTests()
+  {
+    Environment.SetEnvironmentVariable("SYTAFEN_STUB_LOG", log);
+    host.Register();
+    query.Activate();
+  }
+
+  public void Dispose()
+  {
+    File.Delete(log);
+  }
+
+  protected string[] Records(string export)
+  {
+    return File.ReadAllLines(log).Where(l => l.StartsWith(export + " ")).ToArray();
+  }
+
+  protected static void Click(string bar, params string[] captions)
+  {
+    host.Bars.Find(bar).Find(captions).Execute();
+  }
+}
