@@ -3,6 +3,8 @@ using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
 using SsmsHost;
 using SytaFen;
@@ -59,6 +61,23 @@ public abstract class SsmsAddInTests : IDisposable
       FetchObjRecord(fo);
     }
     Marshal.Release(fo);
+  }
+
+  // Finds the text with the dialog "Find Value..." opens and gives the block its Find selects.
+  protected static BlockOfCells FindValue(string text)
+  {
+    Click(Grid, Product, "Find Value...");
+    Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
+    dialog.Controls["cbText"].Text = text;
+    ((Button)dialog.Controls["btnFind"]).PerformClick();
+    dialog.Close();
+    return grid.SelectedCells.Cast<BlockOfCells>().Single();
+  }
+
+  // The columns pane last opened as a tool window.
+  protected static GridColumnsPane ColumnsPane()
+  {
+    return host.Window.Controls.OfType<SsmsHost.ToolWindow>().Select(w => w.Controls[0]).OfType<GridColumnsPane>().Last();
   }
 
   protected SsmsAddInTests()

@@ -82,12 +82,7 @@ namespace Ssms2016.Tests
     [Fact]
     public void FindValueSelectsTheMatch()
     {
-      Click(Grid, Product, "Find Value...");
-      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
-      dialog.Controls["cbText"].Text = "bob";
-      ((Button)dialog.Controls["btnFind"]).PerformClick();
-      dialog.Close();
-      BlockOfCells found = grid.SelectedCells.Cast<BlockOfCells>().Single();
+      BlockOfCells found = FindValue("bob");
       Assert.Equal(new long[] { 1, 2 }, new[] { found.Y, found.X });
     }
 
@@ -96,7 +91,7 @@ namespace Ssms2016.Tests
     public void FindColumnShowsColumnsPane()
     {
       Click(Grid, Product, "Find Column...");
-      GridColumnsPane pane = host.Window.Controls.OfType<ToolWindow>().Select(w => w.Controls[0]).OfType<GridColumnsPane>().Last();
+      GridColumnsPane pane = ColumnsPane();
       Assert.Equal(new[] { "Id int", "Name nvarchar(50)" }, pane.ColumnInfos.Select(c => c.ColumnName + " " + c.ColumnType));
     }
 

@@ -108,19 +108,14 @@ namespace SsmsClassic.Tests
     [Fact]
     public void FindValueSelectsTheMatch()
     {
-      Click(Grid, Product, "Find Value...");
-      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
-      dialog.Controls["cbText"].Text = "bob";
-      ((Button)dialog.Controls["btnFind"]).PerformClick();
-      dialog.Close();
-      BlockOfCells found = grid.SelectedCells.Cast<BlockOfCells>().Single();
+      BlockOfCells found = FindValue("bob");
       Assert.Equal(new long[] { 2, 2 }, new[] { found.Y, found.X });
     }
 
     static GridColumnsPane OpenColumnsPane()
     {
       Click(Grid, Product, "Columns...");
-      return host.Window.Controls.OfType<ToolWindow>().Select(w => w.Controls[0]).OfType<GridColumnsPane>().Last();
+      return ColumnsPane();
     }
 
     // "Columns..." opens the columns pane as a tool window, listing the active document's columns.
