@@ -132,7 +132,13 @@ static class CoreHost
             Console.Error.WriteLine(l.LastError());
             return 1;
         }
-        Console.WriteLine(l.GetDDL(a[4], a[5], a[6], a[7]));
+        string ddl = l.GetDDL(a[4], a[5], a[6], a[7]);
+        if (string.IsNullOrEmpty(ddl))
+        {
+            Console.Error.WriteLine(l.LastError());
+            return 1;
+        }
+        Console.WriteLine(ddl);
         return 0;
     }
 }

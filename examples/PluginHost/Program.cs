@@ -69,7 +69,7 @@ namespace PluginHost
     static void Main(string[] args)
     {
       string dir = AppDomain.CurrentDomain.BaseDirectory;
-      var form = new MainForm(args.Length > 0 ? args[0] : Path.Combine(dir, "plugins"),
+      var form = new MainForm(args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(dir, "plugins"),
         args.Length > 1 ? args[1] : Path.Combine(dir, "PluginHost.props"));
       form.Editor.Text = "--#define N 5\r\n--#if N > 3\r\nselect N\r\n--#else\r\nselect 0\r\n--#endif";
       form.Grid.Rows.Add("localhost", "127.0.0.1");
