@@ -38,6 +38,8 @@ namespace SytaFen {
     internal class saMainMenuItem : MenuItem {
         public saMainMenuItem() {
             OwnerDraw = true;
+            // Mono asks an owner-drawn item for its size (OnMeasureItem) only with a handler.
+            MeasureItem += delegate { };
         }
 
         protected override void OnDrawItem(DrawItemEventArgs e) {
@@ -78,6 +80,7 @@ namespace SytaFen {
             txt = caption.Replace("&&", "&");
             img = image;
             OwnerDraw = true;
+            MeasureItem += delegate { };
         }
 
         protected override void OnMeasureItem(MeasureItemEventArgs e) {

@@ -19,6 +19,7 @@ namespace SsmsHost
       string assembly = args.Length > 1 ? args[1] : version == "2005" ? "SytaFen.Ssms2005Ent" : "SytaFen.Ssms2012";
       Ssms host = new Ssms(version);
       host.LoadAddIn(assembly, args.Length > 2 ? args[2] : "SytaFen.SsmsOE");
+      Core core = Core.Start(Assembly.Load(assembly), host.Window.Handle);
       QueryWindow query = host.OpenQuery("SQLQuery1.sql", "", "select Id, Name, Amount from dbo.Orders");
       query.AddResults(new[] {
           new ResultColumn { Name = "Id", TypeName = "int", Size = 4, Precision = 10 },
@@ -27,7 +28,6 @@ namespace SsmsHost
         new object[] { new SqlInt32(1), new SqlString("Ann"), new SqlDecimal(12.5m) },
         new object[] { new SqlInt32(2), SqlString.Null, new SqlDecimal(7m) },
         new object[] { new SqlInt32(3), new SqlString("Bob"), new SqlDecimal(30.25m) });
-      Core core = Core.Start(Assembly.Load(assembly), host.Window.Handle);
       if (core != null)
         host.Window.FormClosed += delegate { core.Call("Clear"); };
       host.ShowBars();

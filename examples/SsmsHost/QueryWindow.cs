@@ -15,13 +15,14 @@ namespace SsmsHost
     readonly Ssms host;
     public readonly SqlScriptEditorControl Script = new SqlScriptEditorControl { Dock = DockStyle.Fill };
 
-    public QueryWindow(Ssms host, string name, string fullName) : base(name)
+    public QueryWindow(Ssms host, string name, string fullName, string text) : base(name)
     {
       this.host = host;
       Name = name;
       FullName = fullName;
       Saved = true;
       Controls.Add(Script);
+      Script.Editor.Text = text;
       Script.Editor.TextChanged += delegate { Saved = false; };
     }
 
@@ -57,13 +58,14 @@ namespace SsmsHost
       host.Events.Activated(this, lost);
     }
 
-    public void Save(string fileName)
+    public vsSaveStatus Save(string fileName)
     {
       if (fileName != "")
         FullName = fileName;
       File.WriteAllText(FullName, Editor.Text);
       Saved = true;
       host.Events.Saved(this);
+      return vsSaveStatus.vsSaveSucceeded;
     }
 
     public void Close(vsSaveChanges save)

@@ -6,6 +6,7 @@
 // DteStandIn.HostObject). The version played gives the DTE's Version and FileName: "2005", "2012",
 // or a DTE version as SSMS 19+ reports it (e.g. "17.0", from Ssms.exe).
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
@@ -29,6 +30,7 @@ namespace SsmsHost
     public readonly object ObjectExplorer;
     public readonly EnvDTE._DTE Dte;
     readonly Type cache;
+    readonly Dictionary<string, ToolWindow> toolWindows = new Dictionary<string, ToolWindow>();
 
     public Ssms(string version)
     {
@@ -134,8 +136,7 @@ namespace SsmsHost
 
     public QueryWindow OpenQuery(string name, string fullName, string text)
     {
-      QueryWindow query = new QueryWindow(this, name, fullName);
-      query.Editor.Text = text;
+      QueryWindow query = new QueryWindow(this, name, fullName, text);
       // Mono's text box shows its own menu unless it is given none.
       query.Editor.ContextMenu = null;
       query.Editor.ContextMenuStrip = ContextMenuOf("Sql Editor Context Menu");
@@ -177,15 +178,22 @@ namespace SsmsHost
     }
 
     // A tool window holding the control of the given class from the given assembly, docked at
-    // the right.
+    // the right; one per GUID: a second call gives back the first.
     public ToolWindow CreateToolWindow2(object addIn, string assembly, string progId, string caption, string guidPosition, ref object control)
     {
+      ToolWindow shown;
+      if (toolWindows.TryGetValue(guidPosition, out shown))
+      {
+        control = shown.Controls[0];
+        return shown;
+      }
       Control ctl = (Control)Assembly.LoadFrom(assembly).CreateInstance(progId);
       ctl.Dock = DockStyle.Fill;
       ToolWindow window = new ToolWindow { Dock = DockStyle.Right, Width = 520, Text = caption, Visible = false };
       window.Controls.Add(ctl);
       Window.Controls.Add(window);
       window.BringToFront();
+      toolWindows.Add(guidPosition, window);
       control = ctl;
       return window;
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -139,6 +140,20 @@ namespace Ssms.Tests
       Assert.Equal("Generate Test Data... (PRO)", entries[3].Text);
       strip.Close();
       host.Window.Close();
+    }
+
+    // Mono lays out the 2005 add-in's owner-drawn entries at the size they measure: whole captions.
+    [Fact]
+    public void Ssms2005SubmenuFitsItsCaptions()
+    {
+      MenuItem submenu = ((ContextMenu)Start("2005").ContextMenu(Table)).MenuItems[0];
+      object theme = typeof(Control).Assembly.GetType("System.Windows.Forms.ThemeEngine").GetProperty("Current").GetValue(null);
+      using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+      {
+        theme.GetType().GetMethod("CalcPopupMenuSize", BindingFlags.Instance | BindingFlags.Public).Invoke(theme, new object[] { g, submenu });
+        int width = (int)typeof(MenuItem).GetProperty("Width", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(submenu.MenuItems[0]);
+        Assert.True(width > g.MeasureString("Quick Data Preview", SystemInformation.MenuFont).Width, width.ToString());
+      }
     }
 
     // Folder nodes keep their server and database; a node whose URN does not fit its pattern sends

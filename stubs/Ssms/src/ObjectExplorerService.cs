@@ -21,16 +21,19 @@ namespace Microsoft.SqlServer.Management.SqlStudio.Explorer
     public ObjectExplorerService(TreeView tree)
     {
       this.tree = tree;
-      tree.NodeMouseClick += delegate (object s, TreeNodeMouseClickEventArgs e) {
-        if (e.Button != MouseButtons.Right)
-          return;
-        Component menu = ContextMenuFor(e.Node);
 #if SSMS2005
-        ((ContextMenu)menu).Show(tree, e.Location);
-#else
-        ((ContextMenuStrip)menu).Show(tree, e.Location);
-#endif
+      tree.NodeMouseClick += delegate (object s, TreeNodeMouseClickEventArgs e) {
+        if (e.Button == MouseButtons.Right)
+          ((ContextMenu)ContextMenuFor(e.Node)).Show(tree, e.Location);
       };
+#else
+      // The tree shows the ContextMenuStrip it holds on the right button's press, after this.
+      tree.MouseDown += delegate (object s, MouseEventArgs e) {
+        TreeNode node = tree.GetNodeAt(e.Location);
+        if (e.Button == MouseButtons.Right && node != null)
+          ContextMenuFor(node);
+      };
+#endif
 #if SSMS2005
       tree.AfterSelect += delegate {
         if (SelectionChanged != null)
