@@ -26,18 +26,16 @@ namespace Microsoft.SqlServer.Management.SqlStudio.Explorer
         if (e.Button == MouseButtons.Right)
           ((ContextMenu)ContextMenuFor(e.Node)).Show(tree, e.Location);
       };
+      tree.AfterSelect += delegate {
+        if (SelectionChanged != null)
+          SelectionChanged(this, new NodesChangedEventArgs());
+      };
 #else
       // The tree shows the ContextMenuStrip it holds on the right button's press, after this.
       tree.MouseDown += delegate (object s, MouseEventArgs e) {
         TreeNode node = tree.GetNodeAt(e.Location);
         if (e.Button == MouseButtons.Right && node != null)
           ContextMenuFor(node);
-      };
-#endif
-#if SSMS2005
-      tree.AfterSelect += delegate {
-        if (SelectionChanged != null)
-          SelectionChanged(this, new NodesChangedEventArgs());
       };
 #endif
     }
