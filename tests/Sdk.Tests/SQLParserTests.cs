@@ -30,4 +30,12 @@ public class SQLParserTests
         // In T-SQL the backslash does not escape: the string ends at the second quote.
         Assert.Equal(new[] { "String:'x\\'", "Ident:y", "String:' z'" }, Tokens("'x\\'y' z'", DbType.dbSqlServer));
     }
+
+    [Fact]
+    public void UnquotedTextOfNationalStringDropsPrefixAndQuotes()
+    {
+        var parser = new SQLParser("N'abc'", DbType.dbSqlServer);
+        Assert.Equal(TokenType.String, parser.Next());
+        Assert.Equal("abc", parser.Token.UnquotedText);
+    }
 }

@@ -47,9 +47,10 @@ namespace SytaFen
         {
           case TokenType.DelimIdent:
           case TokenType.String:
-            // Strips one character from each end; an unterminated string or delimiter at end of
-            // input gives a wrong slice or throws when length is 1.
-            return parser.SQL.Substring(pos + 1, length - 2);
+            // Strips one character from each end, and the N of an N'...' string; an unterminated
+            // string or delimiter at end of input gives a wrong slice or throws when length is 1.
+            int n = (parser.SQL[pos] == 'N') ? 1 : 0;
+            return parser.SQL.Substring(pos + 1 + n, length - 2 - n);
           case TokenType.Comment:
             return parser.SQL.Substring(pos + 2, length - ((parser.SQL[pos] == '-') ? 2 : 4));
           default:
