@@ -77,6 +77,18 @@ public class DdlTests
     }
 
     [Fact]
+    public void DDLLoaderScriptsDatabaseTriggerByName()
+    {
+        IDDLLoader loader = new DDLLoader();
+        loader.SetConnection("localhost", "", "");
+        Assert.Equal(Lines("SET ANSI_NULLS ON", "GO", "",
+                           "SET QUOTED_IDENTIFIER ON", "GO", "",
+                           "CREATE TRIGGER [NoDropTable]", "ON DATABASE", "FOR DROP_TABLE", "AS", "ROLLBACK", "GO", "",
+                           "ENABLE TRIGGER [NoDropTable] ON DATABASE", "GO", ""),
+                     loader.GetDDL("Sales", "dbo", "trigger", "NoDropTable"));
+    }
+
+    [Fact]
     public void DDLLoaderReportsUnknownServerDatabaseObjectAndType()
     {
         IDDLLoader loader = new DDLLoader();

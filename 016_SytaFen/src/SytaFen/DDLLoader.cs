@@ -86,6 +86,9 @@ namespace SytaFen
                             pathCI = pathSMO + "Microsoft.SqlServer.ConnectionInfo.dll";
                             // Dependent Microsoft.SqlServer assemblies must also come from the
                             // local SMO folder, so the resolver is hooked only for this pass.
+                            // Taking it off first keeps one hook over repeated calls.
+                            AppDomain.CurrentDomain.AssemblyResolve
+                                -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                             AppDomain.CurrentDomain.AssemblyResolve
                                 += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                         }
@@ -255,7 +258,10 @@ namespace SytaFen
                     Object objects = GetProp(database, collection);
 
                     // http://msdn.microsoft.com/en-us/library/0ebtbkkc(v=vs.80).aspx
-                    Object obj = GetProp(objects, "Item"
+                    // Database DDL triggers have no schema: their collection is indexed by name.
+                    Object obj = (objectType == "trigger")
+                        ? GetProp(objects, "Item", new Type[] { typeof(System.String) }, new object[] { objectName })
+                        : GetProp(objects, "Item"
                         , new Type[] { typeof(System.String), typeof(System.String) }
                         , new object[] { objectName, schemaName }
                         );

@@ -2,7 +2,7 @@
 // saDDL's DDLLoader reaches (016_SytaFen/src/SytaFen/DDLLoader.cs). It reads a file catalog beside
 // this assembly instead of a SQL Server: catalog/<server>/<database>/collation.txt holds the
 // database collation and catalog/<server>/<database>/<Collection>/<schema>.<name>.sql the script of
-// one object, its statements separated by GO lines.
+// one object (Triggers/<name>.sql for a database DDL trigger), its statements separated by GO lines.
 using System.Collections.Specialized;
 using System.IO;
 using System.Text;
@@ -78,7 +78,7 @@ namespace Microsoft.SqlServer.Management.Smo
         public SchemaObjectCollection UserDefinedTableTypes { get { return new SchemaObjectCollection(Path.Combine(dir, "UserDefinedTableTypes")); } }
 
         // Real SMO gives database DDL triggers here, a collection indexed only by [int] and [string].
-        public DatabaseDdlTriggerCollection Triggers { get { return new DatabaseDdlTriggerCollection(); } }
+        public DatabaseDdlTriggerCollection Triggers { get { return new DatabaseDdlTriggerCollection(Path.Combine(dir, "Triggers")); } }
     }
 
     public class SchemaObjectCollection
@@ -100,8 +100,26 @@ namespace Microsoft.SqlServer.Management.Smo
         }
     }
 
-    // As in real SMO there is no [name, schema] indexer here.
-    public class DatabaseDdlTriggerCollection { }
+    // As in real SMO there is no [name, schema] indexer here: a DDL trigger has no schema, its
+    // script file is Triggers/<name>.sql.
+    public class DatabaseDdlTriggerCollection
+    {
+        private string dir;
+
+        internal DatabaseDdlTriggerCollection(string dir)
+        {
+            this.dir = dir;
+        }
+
+        public SqlSmoObject this[string name]
+        {
+            get
+            {
+                string file = Path.Combine(dir, name + ".sql");
+                return File.Exists(file) ? new SqlSmoObject { ScriptFile = file } : null;
+            }
+        }
+    }
 
     public class ScriptingOptions { }
 
