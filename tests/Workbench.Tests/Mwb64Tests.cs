@@ -153,5 +153,12 @@ public class Mwb64Tests : IDisposable
         bars.Clear();
         Assert.Equal(6, form.MainMenu.Items.Count);
         Assert.Single(panel.BuildMenu());
+        // Also when no editor main menu was found.
+        using (ContextMenuPanel lone = new ContextMenuPanel(new List<MenuItem> { new MenuItem("Copy Row", "copy_row") }, null))
+        {
+            bars.SetMenuWnd(lone.Handle);
+            bars.Clear();
+            Assert.Single(lone.BuildMenu());
+        }
     }
 }

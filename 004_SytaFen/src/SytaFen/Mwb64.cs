@@ -36,6 +36,7 @@ namespace SytaFen {
         ArrayList menus;
         bool ignoreSep = false;
         MethodInfo _active_schema = null;
+        System.Threading.SynchronizationContext ui = System.Threading.SynchronizationContext.Current;
 
         /// <summary>
         /// The native CBT hook is started once per instance; any failure (missing library, missing
@@ -47,11 +48,11 @@ namespace SytaFen {
         }
 
         /// <summary>
-        /// The finalizer runs on the GC thread, so Clear here touches WinForms menus off the UI
-        /// thread; Clear swallows any exception this raises.
+        /// The finalizer runs on the GC thread, so Clear is posted to the thread that created the
+        /// add-in, the host's UI thread that owns the menus; a failed post is swallowed.
         /// </summary>
         ~MySQLWBAddin64() {
-            Clear();
+            try { if (ui != null) ui.Post(delegate { Clear(); }, null); } catch { }
         }
 
         // Error reporting support
@@ -133,6 +134,8 @@ namespace SytaFen {
                     subMenu.Text = itemName.Substring(0, idx);
                     subMenu.ShortcutKeyDisplayString = itemName.Substring(idx + 1);
                 }
+                // The image made for the previous call is let go, so refreshes don't pile up bitmaps.
+                if (subMenu.Image != null && subMenu.Image != img) subMenu.Image.Dispose();
                 subMenu.Image = img;
                 // State bits: either of the two low bits disables the item, bit 8 checks it.
                 subMenu.Enabled = (itemState & 3) == 0;
@@ -249,7 +252,7 @@ namespace SytaFen {
         public void Clear() {
             try {
                 if (saMenu != null) {
-                    mainMenu.Items.Remove(saMenu);
+                    if (mainMenu != null) mainMenu.Items.Remove(saMenu);
                     saMenu = null;
                     saMenuCtx = null;
                     mainMenu = null;

@@ -64,7 +64,8 @@ namespace SytaFen.Utils {
             }
             procAddr = WIN.GetProcAddress(module, procName);
             SADebugLog("Function \"" + procName + "\" address is " + procAddr.ToString());
-            // A zero address from GetProcAddress is not checked before the delegate is made.
+            // A missing export gives a zero address, which returns null like the failures above.
+            if (procAddr == IntPtr.Zero) return null;
             procObj = Marshal.GetDelegateForFunctionPointer(procAddr, typeof(T));
 
             return procObj as T;
@@ -86,6 +87,7 @@ namespace SytaFen.Utils {
             }
             if (!log.GetValueOrDefault() || !log.HasValue) return;
             String logFileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Sql Assistant\\10.0\\sytaFen.log";
+            Directory.CreateDirectory(Path.GetDirectoryName(logFileName));
             using (var logFile = new StreamWriter(logFileName, true)) {
                 logFile.Write("C#: " + msg + "\n");
             }
