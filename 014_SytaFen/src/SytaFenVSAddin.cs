@@ -159,9 +159,9 @@ namespace SytaFen
 						System.Windows.Forms.Integration.ElementHost newHost = new System.Windows.Forms.Integration.ElementHost();
 						newHost.Dock = System.Windows.Forms.DockStyle.Fill;
 
-						// Throws if the parent is not a ContentPresenter. The caller has no catch,
-						// so the exception reaches the event source.
-						ContentPresenter p = ((ContentPresenter)VisualTreeHelper.GetParent(ctrl));
+						// A parent that is not a ContentPresenter gives null, and the rehost is
+						// left out.
+						ContentPresenter p = VisualTreeHelper.GetParent(ctrl) as ContentPresenter;
 						if (p == null) break;
 
 						// The content is cleared before the host element is reparented, because

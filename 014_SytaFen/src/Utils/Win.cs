@@ -64,11 +64,14 @@ namespace SytaFen.Utils
 				SADebugLog("After load library " + dllName);
 			}
 
-			// A missing export gives zero, and GetDelegateForFunctionPointer throws on a zero
-			// pointer.
+			// A missing export gives zero, which returns default(T) like the failures above.
 			IntPtr proc = GetProcAddress(hModule, procName);
 
 			SADebugLog("Function \"" + procName + "\" address is " + proc);
+			if (proc == IntPtr.Zero)
+			{
+				return default(T);
+			}
 
 			Delegate pDel = Marshal.GetDelegateForFunctionPointer(proc, typeof(T));
 			return pDel as T;
@@ -96,9 +99,9 @@ namespace SytaFen.Utils
 
 			if (log != false)
 			{
-				// Opens and appends the file on every message. A missing folder throws to the
-				// caller.
+				// Opens and appends the file on every message; a missing folder is created first.
 				string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Sql Assistant\\10.0\\sytaFen.log";
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 				using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(path, true))
 				{
 					streamWriter.Write("C#: " + msg + "\n");

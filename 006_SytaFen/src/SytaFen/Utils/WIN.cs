@@ -67,10 +67,14 @@ namespace SytaFen.Utils
                 SADebugLog("After load library " + dllName);
             }
 
-            // The address is not checked; a missing export gives a zero pointer to the delegate
-            // conversion.
+            // A missing export gives a zero pointer, which returns default(T) like the failures
+            // above.
             IntPtr pProc = GetProcAddress(hModule, procName);
             SADebugLog("Function \"" + procName + "\" address is " + pProc);
+            if (pProc == IntPtr.Zero)
+            {
+                return default(T);
+            }
 
             Delegate func = Marshal.GetDelegateForFunctionPointer(pProc, typeof(T));
             return func as T;
@@ -97,6 +101,7 @@ namespace SytaFen.Utils
             // Opened and closed per message, so each call appends a line; this is costly only
             // while tracing is on.
             string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Sql Assistant\\10.0\\sytaFen.log";
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (var file = new StreamWriter(path, true)) file.Write("C#: " + msg + "\n");
         }
 
