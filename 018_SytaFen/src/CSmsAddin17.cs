@@ -297,6 +297,9 @@ namespace SytaFen
                     }
                 }
                 btn.Picture = ImageConverter.ImageToIPicture(nbmp);
+                // The picture holds its own copy of the bitmap.
+                nbmp.Dispose();
+                bmp.Dispose();
             }
             catch
             {
@@ -330,10 +333,11 @@ namespace SytaFen
                         {
                             if (GetID(popup) == id)
                             {
-                                foreach (CommandBarControl ctrl in popup.Controls)
+                                // Walked from the end, so a deletion shifts no control still to be read.
+                                for (var n = popup.Controls.Count; n >= 1; n--)
                                 {
-                                    if (GetID(ctrl) > 65535)
-                                        ctrl.Delete(false);
+                                    if (GetID(popup.Controls[n]) > 65535)
+                                        popup.Controls[n].Delete(false);
                                 }
                             }
                         }
@@ -356,7 +360,7 @@ namespace SytaFen
                 }
                 // With fromBack, the last bar with this name is returned instead of the one the
                 // name indexer picks.
-                for(var n = bars.Count - 1; n >= 0; n--)
+                for(var n = bars.Count; n >= 1; n--)
                 {
                     if (bars[n].Name == menuName)
                         return bars[n];
@@ -686,10 +690,11 @@ namespace SytaFen
                     excel.Visible = true;
                 }
             }
-            catch
+            catch (Exception e)
             {
+                SA_DLL.LogErrorW(e.Message, 1);
             }
-            // Errors are swallowed above, so the wait cursor is always reset here.
+            // Errors are reported above, so the wait cursor is always reset here.
             Cursor.Current = Cursors.Default;
         }
 

@@ -136,7 +136,18 @@ namespace SytaFen
 
 			Regex regex = null;
 			if(chbRegExpr.Checked)
-				regex = new System.Text.RegularExpressions.Regex(txt, caseSens ? RegexOptions.Compiled : RegexOptions.Compiled | RegexOptions.IgnoreCase );
+			{
+				try
+				{
+					regex = new System.Text.RegularExpressions.Regex(txt, caseSens ? RegexOptions.Compiled : RegexOptions.Compiled | RegexOptions.IgnoreCase );
+				}
+				catch(ArgumentException ex)
+				{
+					// A malformed pattern is reported, and nothing is searched.
+					MessageBox.Show(ex.Message, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					return ;
+				}
+			}
 			else if(!caseSens)
 				txt = txt.ToLower();
 

@@ -104,15 +104,16 @@ namespace SytaFen
 			rowMax = 0;
 			colMin = 0;
 			colMax = 0;
+			bool first = true;
 			foreach (var node in sel)
 			{
 				long rMin, rMax;
 				int cMin, cMax;
 				GetSelNode(node, out rMin, out rMax, out cMin, out cMax);
-				// colMin of 0 marks "no block seen yet", so a first block starting at column 0
-				// keeps this branch running for the next block too.
-				if (colMin == 0)
+				// The first block sets the bounds, and each later one widens them.
+				if (first)
 				{
+					first = false;
 					rowMin = rMin;
 					rowMax = rMax;
 					colMin = cMin;
@@ -178,8 +179,9 @@ namespace SytaFen
 			sel.Clear();
 			AddCell(sel, 0, colIndex);
 			// Stretches the single cell block started at row 0 to RowCount rows so it covers the
-			// whole column.
-			REF.SetProp(((IList)sel)[0], "Height", ref _BlockOfCells_Height, RowCount);
+			// whole column; without the block type AddCell added none.
+			if (sel.Count > 0)
+				REF.SetProp(((IList)sel)[0], "Height", ref _BlockOfCells_Height, RowCount);
 			SelectedCells = sel;
 		}
 		private PropertyInfo _BlockOfCells_Height;

@@ -18,15 +18,15 @@ namespace SytaFen
         public Control Grid { get; set; }
         public EnvDTE.Document Document;
         /// <summary>
-        /// Takes the caption text before " - "; a caption without that separator makes Substring
-        /// throw.
+        /// Takes the caption text before " - "; a caption without that separator is taken whole.
         /// </summary>
         public string DocumentName
         {
             get 
             { 
                 string caption = Document.ActiveWindow.Caption;
-                return caption.Substring(0, caption.IndexOf(" - "));
+                int dash = caption.IndexOf(" - ");
+                return dash < 0 ? caption : caption.Substring(0, dash);
             }
             set { }
         }
@@ -80,10 +80,10 @@ namespace SytaFen
                     foreach (object resultControl in results)
                     {
                         Control grid = (Control)Utils.REF.GetField(resultControl, "m_grid");
-                        // The handler is attached before the null check and again on each reload,
-                        // so a grid can collect several handlers; exceptions raised by listeners
-                        // are swallowed.
-                        grid.GotFocus += (object sender, EventArgs e) =>
+                        // The equal handler of an earlier load is removed first, so a grid keeps one
+                        // however often this list reloads; exceptions raised by listeners are
+                        // swallowed.
+                        EventHandler onGotFocus = (object sender, EventArgs e) =>
                         {
                             try
                             {
@@ -98,6 +98,8 @@ namespace SytaFen
 
                         if (grid != null)
                         {
+                            grid.GotFocus -= onGotFocus;
+                            grid.GotFocus += onGotFocus;
                             GridAccessor gacc = new GridAccessor(grid);
                             for (int i = 0; i < gacc.ColCount; i++)
                             {

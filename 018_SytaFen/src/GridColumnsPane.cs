@@ -52,9 +52,13 @@ namespace SytaFen
 
 			ColumnInfos = new GridColumns();
 			ColumnInfos.FocusedGridChanged += (sender, e) => { if (IntOnlyFocusedGrid) FilterColumns(); };
-			SSMS_IDE.ActiveDocumentChanged += (sender, e) => { if (IntOnlyCurDocument) FilterColumns(); };
+			EventHandler onActiveDocument = (sender, e) => { if (IntOnlyCurDocument) FilterColumns(); };
 			// Result changes arrive in bursts, so the 500 ms timer gathers them into one reload.
-			SSMS_IDE.DocumentResultsChanged += (sender, e) => { timerRefresh.Start(); };
+			EventHandler onResults = (sender, e) => { timerRefresh.Start(); };
+			SSMS_IDE.ActiveDocumentChanged += onActiveDocument;
+			SSMS_IDE.DocumentResultsChanged += onResults;
+			// The static events would keep a closed pane alive and at work.
+			Disposed += (sender, e) => { SSMS_IDE.ActiveDocumentChanged -= onActiveDocument; SSMS_IDE.DocumentResultsChanged -= onResults; };
 
 			FilterColumns();
 		}

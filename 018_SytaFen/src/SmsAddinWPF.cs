@@ -22,6 +22,9 @@ namespace SytaFen
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
             dte = (DTE)((EnvDTE.AddIn)addInInst).DTE;
+            // Loaded after start-up, the add-in gets no OnStartupComplete.
+            if (connectMode == ext_ConnectMode.ext_cm_AfterStartup)
+                OnStartupComplete(ref custom);
         }
 
         public void OnStartupComplete(ref Array custom)

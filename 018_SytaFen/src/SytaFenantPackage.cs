@@ -53,6 +53,7 @@ namespace SytaFen
                 if (key != null)
                 {
                     key.SetValue("SkipLoading", 1);
+                    key.Close();
                 }
 
                 // The timer fires on a pool thread, so DTE lookup is sent back to the context

@@ -20,6 +20,7 @@ namespace SytaFen
         private DTE dte;
         private SolutionEvents _solnEvents = null;
         private DocumentEvents _docEvents = null;
+        private DTEEvents _dteEvents = null;
         private WindowEvents _winEvents = null;
         private System.Windows.Forms.Timer resumeTimer;
 
@@ -46,7 +47,8 @@ namespace SytaFen
                 _docEvents = (DocumentEvents)dte.Events.get_DocumentEvents(null);
                 _docEvents.DocumentSaved += new _dispDocumentEvents_DocumentSavedEventHandler(_docEvents_DocumentSaved);
 
-                ((EnvDTE._dispDTEEvents_Event)dte.Events.DTEEvents).OnBeginShutdown += new _dispDTEEvents_OnBeginShutdownEventHandler(DTEEvents_OnBeginShutdown);
+                _dteEvents = dte.Events.DTEEvents;
+                ((EnvDTE._dispDTEEvents_Event)_dteEvents).OnBeginShutdown += new _dispDTEEvents_OnBeginShutdownEventHandler(DTEEvents_OnBeginShutdown);
 
                 _winEvents = dte.Events.get_WindowEvents(null);
                 _winEvents.WindowActivated += new _dispWindowEvents_WindowActivatedEventHandler(WindowEvents_WindowActivated);

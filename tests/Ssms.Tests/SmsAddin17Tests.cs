@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Windows.Forms;
 using DteStandIn;
 using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
+using Microsoft.VisualStudio.CommandBars;
 using SsmsHost;
 using SytaFen;
 using SytaFen.Dbm;
@@ -68,6 +70,34 @@ namespace Ssms.Tests
       Assert.Equal("PrefsShow about=0", Records("PrefsShow").Single());
     }
 
+    // A clearing command (60932) deletes every dynamic item (ID above 65535) of its submenu.
+    [Fact]
+    public void ClearingCommandDeletesAllDynamicItems()
+    {
+      core.Call("SetMenuItem", "Clear List", 7001, 2, 60932, 0, 0, IntPtr.Zero);
+      core.Call("SetMenuItem", "a.sql", 7001, 3, 70001, 0, 0, IntPtr.Zero);
+      core.Call("SetMenuItem", "b.sql", 7001, 4, 70002, 0, 0, IntPtr.Zero);
+      Click("MenuBar", Product, "Code", "Clear List");
+      Assert.Equal(new[] { "Comment", "Uncomment", "Clear List" }, host.Bars.Find("MenuBar").Find(Product, "Code").Popup.Controls.List.Select(c => c.Caption));
+    }
+
+    // Of several bars with one name the last is looked up, as for the SQL editor's context menu,
+    // also when it is the last bar of all.
+    [Fact]
+    public void LastBarOfANameIsFound()
+    {
+      Bar last = host.Bars.Define("Sql Editor Context Menu", MsoBarType.msoBarTypePopup, "Cu&t");
+      try
+      {
+        object found = typeof(CSmsAddin17).GetMethod("GetBar", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core.Bars, new object[] { "Sql Editor Context Menu", true });
+        Assert.Same(last, HostObject.Target(found));
+      }
+      finally
+      {
+        last.Delete();
+      }
+    }
+
     // The core opens a file, and works on documents through the document manager it was handed.
     [Fact]
     public void CoreOpensFilesAndWorksOnDocuments()
@@ -121,14 +151,69 @@ namespace Ssms.Tests
       Assert.Equal(new long[] { 2, 2 }, new[] { found.Y, found.X });
     }
 
-    // Without the VS package "Find Column..." opens the columns pane as a tool window.
+    // A malformed regular expression is reported as a warning, not thrown out of the Find click.
+    [Fact]
+    public void FindValueWarnsOfMalformedPattern()
+    {
+      Click(Grid, Product, "Find Value...");
+      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
+      dialog.Controls["cbText"].Text = "(bob";
+      ((CheckBox)dialog.Controls["gbOptions"].Controls["chbRegExpr"]).Checked = true;
+      string shown = null;
+      Timer answer = new Timer { Interval = 50 };
+      answer.Tick += delegate
+      {
+        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Warning");
+        if (box != null)
+        {
+          shown = box.Text;
+          box.Close();
+        }
+      };
+      answer.Start();
+      try
+      {
+        ((Button)dialog.Controls["btnFind"]).PerformClick();
+      }
+      finally
+      {
+        answer.Dispose();
+        dialog.Close();
+      }
+      Assert.Equal("Warning", shown);
+    }
+
+    // Without the VS package "Find Column..." opens the columns pane as a tool window; closed, it
+    // leaves SSMS_IDE's events as they were.
     [Fact]
     public void FindColumnShowsColumnsPane()
     {
+      Func<string, int> handlers = name => ((Delegate)typeof(SSMS_IDE).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
+      int[] before = { handlers("ActiveDocumentChanged"), handlers("DocumentResultsChanged") };
       Click(Grid, Product, "Find Column...");
       GridColumnsPane pane = ColumnsPane();
       Assert.Equal(new[] { "Id int", "Name nvarchar(50)", "Amount decimal(10,2)" }, pane.ColumnInfos.Select(c => c.ColumnName + " " + c.ColumnType));
       pane.Parent.Dispose();
+      Assert.Equal(before, new[] { handlers("ActiveDocumentChanged"), handlers("DocumentResultsChanged") });
+    }
+
+    // A result container without a grid is left out of the column list.
+    [Fact]
+    public void ColumnListSkipsResultWithoutGrid()
+    {
+      object results = typeof(SqlScriptEditorControl).GetField("m_sqlResultsControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(query.Script);
+      object page = results.GetType().GetField("m_gridResultsPage").GetValue(results);
+      IList containers = (IList)page.GetType().GetField("m_gridContainers").GetValue(page);
+      object empty = Activator.CreateInstance(containers[0].GetType());
+      containers.Insert(0, empty);
+      try
+      {
+        Assert.Equal(new[] { "Id", "Name", "Amount" }, new GridColumns().Select(c => c.ColumnName));
+      }
+      finally
+      {
+        containers.Remove(empty);
+      }
     }
 
     // Grid data commands hand the grid to the core; overlapping selected blocks give each row once.
