@@ -195,6 +195,9 @@ namespace SytaFen
             		}
         		}
 				btn.Picture = ImageConverter.ImageToIPicture(source);
+				// The picture holds its own copy of the bitmap.
+				source.Dispose();
+				bmp.Dispose();
 			}
 			catch {
 			}
@@ -221,9 +224,10 @@ namespace SytaFen
 					int j = GetID(ctl);
 					foreach (CommandBarPopup i in menus) {
 						if (GetID(i) == j) {
-							foreach (CommandBarControl m in i.Controls) {
-								if (GetID(m) > 65535) {
-									m.Delete(false);
+							// Walked from the end, so a deletion shifts no control still to be read.
+							for (int k = i.Controls.Count; k >= 1; k--) {
+								if (GetID(i.Controls[k]) > 65535) {
+									i.Controls[k].Delete(false);
 								}
 							}
 						}
@@ -243,7 +247,7 @@ namespace SytaFen
 				}
 				// Searches from the end so that, when several bars share a name, the one added
 				// last is returned.
-				for (int i = bars.Count - 1; i >= 0; i--) {
+				for (int i = bars.Count; i >= 1; i--) {
 					if (bars[i].Name == (string)menuName) {
 							return bars[i];
 					}
@@ -523,7 +527,9 @@ namespace SytaFen
 					excel.Visible = true;
 				}
 			}
-			catch {}
+			catch (Exception e) {
+				SA_DLL.LogErrorW(e.Message, 1);
+			}
 			Cursor.Current = Cursors.Default;
 		}
 	}

@@ -33,7 +33,14 @@ namespace SytaFen
 			}
 			catch //fallback
 			{
-				dte = (DTE)Marshal.GetActiveObject("VisualStudio.DTE.10.0");
+				// No such object running leaves dte null, and Initialize answers false.
+				try
+				{
+					dte = (DTE)Marshal.GetActiveObject("VisualStudio.DTE.10.0");
+				}
+				catch
+				{
+				}
 			}
 
 			// SSMS_IDE.Init starts the services (hook, Object Explorer add-in, documents) and keeps

@@ -2,10 +2,12 @@ using System;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DteStandIn;
 using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
+using Microsoft.VisualStudio.CommandBars;
 using SsmsHost;
 using SytaFen;
 using Xunit;
@@ -65,6 +67,23 @@ namespace Ssms2016.Tests
       Click("Sql Editor Context Menu", Product, "Options...");
       Assert.Equal("PostMessage wnd=77 msg=273 wParam=60915 lParam=0", Records("PostMessage").Single());
       Assert.Equal("PrefsShow about=0", Records("PrefsShow").Single());
+    }
+
+    // Of several bars with one name the last is looked up, as for the SQL editor's context menu,
+    // also when it is the last bar of all.
+    [Fact]
+    public void LastBarOfANameIsFound()
+    {
+      Bar last = host.Bars.Define("Sql Editor Context Menu", MsoBarType.msoBarTypePopup, "Cu&t");
+      try
+      {
+        object found = typeof(CSmsAddin10).GetMethod("GetBar", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core.Bars, new object[] { "Sql Editor Context Menu", true });
+        Assert.Same(last, HostObject.Target(found));
+      }
+      finally
+      {
+        last.Delete();
+      }
     }
 
     [Fact]
