@@ -15,6 +15,7 @@ namespace Toad.Tests {
 			return a;
 		}
 
+		// The editor's ToString carries its text after the type name, as on .NET.
 		[Fact]
 		public void IsAse_RecognisesOnlyTheSyntaxEditor() {
 			Assert.Equal(1, ed.IsAse(Wnd));

@@ -33,8 +33,8 @@ namespace ActiproSoftware.SyntaxEditor {
 			set { text = value ?? ""; anchor = caret = topLine = 0; Invalidate(); }
 		}
 
-		// The parts recognise the editor by this exact name.
-		public override string ToString() { return "ActiproSoftware.SyntaxEditor.SyntaxEditor"; }
+		// As .NET's Control.ToString gives it (Mono's leaves out the text).
+		public override string ToString() { return GetType().FullName + ", Text: " + Text; }
 
 		internal void Select(int start, int end) {
 			anchor = Math.Max(0, Math.Min(start, text.Length));

@@ -45,7 +45,7 @@ namespace SytaFen.Eltavan {
 				Control Ctrl = Control.FromHandle(wnd);
 				// Only the syntax editor control qualifies; its parent holds the PopupMenu field
 				// the submenu is added to.
-				if(Ctrl!=null && Ctrl.ToString()=="ActiproSoftware.SyntaxEditor.SyntaxEditor") {
+				if(Ctrl!=null && Ctrl.GetType().ToString()=="ActiproSoftware.SyntaxEditor.SyntaxEditor") {
 					popup = REF.GetField(Ctrl.Parent,"PopupMenu",ref _PopupMenu);
 					toadCtrl = Ctrl.Parent;
 					return popup!=null;

@@ -344,10 +344,10 @@ public class Editor : IEditor {
 
             if (cCntrl != null) {
 
-                string strType = cCntrl.ToString();
+                string strType = cCntrl.GetType().ToString();
 
-                // Matching is by exact comparison of the control's string form. A control whose
-                // ToString differs in any way is not treated as an editor.
+                // Matching is by exact comparison of the control's type name (its ToString adds
+                // ", Text: ..." on .NET). A control of any other type is not treated as an editor.
                 if (strType == "ActiproSoftware.SyntaxEditor.SyntaxEditor" ||
                     strType == "msSQLed.QueryEditor" ||
                     strType == "ApexSql.Edit.QueryEditor") {

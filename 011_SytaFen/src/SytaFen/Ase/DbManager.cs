@@ -28,7 +28,7 @@ namespace SytaFen.Ase
                 Control c = Control.FromHandle((IntPtr)wnd);
                 // Only these three editor control types count as query editors; a match caches the
                 // control and handle for later calls.
-                if (c != null && (c.ToString() == "ActiproSoftware.SyntaxEditor.SyntaxEditor" || c.ToString() == "msSQLed.QueryEditor" || c.ToString() == "ApexSql.Edit.QueryEditor"))
+                if (c != null && (c.GetType().ToString() == "ActiproSoftware.SyntaxEditor.SyntaxEditor" || c.GetType().ToString() == "msSQLed.QueryEditor" || c.GetType().ToString() == "ApexSql.Edit.QueryEditor"))
                 {
                     synEdit = c;
                     curWnd = wnd;
