@@ -26,12 +26,6 @@ namespace SytaFen.Eltavan {
 
 		// ~~ basic methods ~~
 
-		~XtraBars() {
-			// The finalizer removes the menu links and disposes the menus from the finalizer
-			// thread.
-			Clear();
-		}
-
 		private void LogError(Exception e, string ctx, string msg) {
 			SA_DLL.LogError(e,ctx,msg);
 		}
