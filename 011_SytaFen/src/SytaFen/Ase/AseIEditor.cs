@@ -388,7 +388,7 @@ public class Editor : IEditor {
     /// last line. The first offset is also returned. -2 means the window is not recognized or a
     /// call failed.
     /// </summary>
-    public int GetCurSel(IntPtr wnd, int pos) {
+    public int GetCurSel(IntPtr wnd, IntPtr pos) {
 
         try {
 
