@@ -19,6 +19,8 @@ namespace Toad.Tests {
 			string other = Path.Combine(Dir, "other.sql");
 			File.WriteAllText(other, "SELECT 2");
 			Assert.Equal("SELECT 2", docs.OpenDocument(other).GetText());
+			// A file Toad fails to open gives no document (and no blank editor in its place).
+			Assert.Null(docs.OpenDocument(Path.Combine(Dir, "missing.sql")));
 			IsaDocument created = docs.NewDocument();
 			Assert.Equal(3, docs.GetCount());
 			Assert.Equal("~" + created.GetHandle() + ".sql", created.GetFileName());

@@ -140,8 +140,8 @@ namespace SytaFen.Ase {
      catch {}
      //On the first attempt this exception is for  Toad build 9.6.0.16. On
      //the next following a document IS opened, but OpenFile function does
-     //not return it.
-     if (doc == null) {
+     //not return it. A named file that failed to open gets no blank editor.
+     if (doc == null && fileName == "") {
       try {
        if (_NewEditorClick == null) { _NewEditorClick = mainForm.GetType().GetMethod
         ("bbNewEditor_ItemClick", BindingFlags.NonPublic | BindingFlags.Instance); }

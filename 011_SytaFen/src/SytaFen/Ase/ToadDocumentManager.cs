@@ -27,17 +27,6 @@ namespace SytaFen.Ase
         {
         }
 
-        /// <summary>
-        /// Releases the reference taken by GetIUnknownForObject in Init.
-        /// </summary>
-        ~ToadDocumentManager()
-        {
-            if (pSelfIntf != IntPtr.Zero)
-            {
-                Marshal.Release(pSelfIntf);
-            }
-        }
-
         public IntPtr Init(IntPtr mainWnd)
         {
             mainForm = Control.FromHandle(mainWnd);
@@ -46,8 +35,7 @@ namespace SytaFen.Ase
             if (mainForm != null && mainForm.GetType().ToString() == "Quest.Toad.Gui.MainForm")
             {
                 docList = (IList)REF.GetProp(mainForm, "Documents", ref _Documents);
-                // The IUnknown pointer is returned to the caller and released in the finalizer.
-                // Calling Init twice would overwrite it without releasing the first.
+                // The returned IUnknown holds a reference, which the caller owns and releases.
                 pSelfIntf = Marshal.GetIUnknownForObject(this);
                 return pSelfIntf;
             }
@@ -78,8 +66,9 @@ namespace SytaFen.Ase
                 {
                 }
                 // Fallback: invokes the main form's own "new editor" click handler with null
-                // arguments, then takes the active document.
-                if (doc == null)
+                // arguments, then takes the active document. A named file that failed to open
+                // gets no blank editor.
+                if (doc == null && fileName == "")
                 {
                     try
                     {
