@@ -1,6 +1,8 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace Native.Tests
@@ -49,6 +51,25 @@ namespace Native.Tests
             int at = r.IndexOf("LogErrorW msgBox=0 text=" + Quote("Context: Prepare\n" + e + "\nselect 1"));
             Assert.True(at > 0, string.Join("\n", r));
             Assert.Matches("^GetProcAddress handle=[1-9][0-9]* name=\"LogErrorW\" found=1$", r[at - 1]);
+        }
+
+        // A syntax error from SQL Server (built as SqlClient does: it has no public constructor)
+        // is logged with its details, not shown as a lost connection.
+        [Fact]
+        public void DbmLogErrorLogsSqlErrorDetails()
+        {
+            const BindingFlags nb = BindingFlags.NonPublic | BindingFlags.Instance;
+            var err = (SqlError) typeof(SqlError).GetConstructor(nb, null, new[] { typeof(int), typeof(byte), typeof(byte),
+                typeof(string), typeof(string), typeof(string), typeof(int), typeof(Exception) }, null)
+                .Invoke(new object[] { 102, (byte) 1, (byte) 15, "srv", "Incorrect syntax near 'selec'.", null, 1, null });
+            var errs = (SqlErrorCollection) Activator.CreateInstance(typeof(SqlErrorCollection), true);
+            typeof(SqlErrorCollection).GetMethod("Add", nb).Invoke(errs, new object[] { err });
+            var e = (SqlException) typeof(SqlException).GetMethod("CreateException", BindingFlags.NonPublic | BindingFlags.Static,
+                null, new[] { typeof(SqlErrorCollection), typeof(string) }, null).Invoke(null, new object[] { errs, "15.0" });
+            new SytaFen.Dbm.DbManager().LogError(e, "Execute", "selec 1");
+
+            Assert.Contains("LogErrorW msgBox=0 text=" + Quote("Context:Execute\nSQL Exception:" + e.Message + "\n" +
+                "Error code:-2146232060\nClass:15\nNumber:102\nState:1\nLine number:1\nServer:srv\n\nselec 1"), Records());
         }
     }
 }

@@ -118,7 +118,7 @@ namespace SytaFen.Dbm
             if (e is SqlException && ctx != "Connect")
                 {
                 SqlException eDB = (SqlException) e;
-                if (eDB.Number == 233 || eDB.Number == 10054 || eDB.ErrorCode == -2146232060)
+                if (eDB.Number == 233 || eDB.Number == 10054)
                     SA_DLL.LogBalloon("Lost database connection.\n"+eDB.Message);
                 else if (eDB.Number != 21)
                     {
@@ -310,8 +310,12 @@ namespace SytaFen.Dbm
                         }
                     }
 
+				// Removed first, so a reused connection keeps a single handler.
 				if (conn.ToString().EndsWith("OracleClient.OracleConnection"))
+					{
+					((OracleConnection) conn).InfoMessage -= new OracleInfoMessageEventHandler(OnOracleInfoMessage);
 					((OracleConnection) conn).InfoMessage += new OracleInfoMessageEventHandler(OnOracleInfoMessage);
+					}
 
 				if (conn.State != ConnectionState.Closed)
 	                {
