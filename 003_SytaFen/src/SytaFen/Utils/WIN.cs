@@ -66,10 +66,13 @@ namespace SytaFen.Utils
                 }
                 SADebugLog("After load library " + dllName);
             }
-            // A missing export gives IntPtr.Zero here, and GetDelegateForFunctionPointer then
-            // throws instead of returning null.
+            // A missing export gives IntPtr.Zero here, and null is returned as for a missing library.
             IntPtr procAddress = GetProcAddress(module, procName);
             SADebugLog("Function \"" + procName + "\" address is " + procAddress.ToString());
+            if (procAddress == IntPtr.Zero)
+            {
+                return default(T);
+            }
             Delegate proc = Marshal.GetDelegateForFunctionPointer(procAddress, typeof(T));
             return proc as T;
         }
@@ -98,9 +101,9 @@ namespace SytaFen.Utils
                 return;
             }
 
-            // The folder is not created here; if it is missing, the StreamWriter constructor
-            // throws to the caller.
+            // The folder is created when it is missing, so the StreamWriter constructor finds it.
             string logPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Sql Assistant\\10.0\\sytaFen.log";
+            Directory.CreateDirectory(Path.GetDirectoryName(logPath));
             // The file is opened in append mode and closed after every message, so each call pays
             // for an open and a close.
             using (StreamWriter writer = new StreamWriter(logPath, true))

@@ -63,7 +63,11 @@ namespace SytaFen.Utils
             }
             IntPtr fnAddr = GetProcAddress(hDLL, procName);
             SADebugLog("Function \"" + procName + "\" address is " + fnAddr.ToString());
-            // A zero address from GetProcAddress is not checked here before the delegate is made.
+            // A zero address from GetProcAddress (no such export) gives null, as a missing library does.
+            if (fnAddr == IntPtr.Zero)
+            {
+                return null;
+            }
             Delegate del = Marshal.GetDelegateForFunctionPointer(fnAddr, typeof(T));
             return del as T;
         }
@@ -87,9 +91,9 @@ namespace SytaFen.Utils
                 }
             }
             if (log != true) return;
-            // Appends to the log file each time. If the folder does not exist, StreamWriter throws
-            // to the caller.
+            // Appends to the log file each time. If the folder does not exist, it is created first.
             string fileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Sql Assistant\10.0\sytaFen.log";
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             using (StreamWriter fw = new StreamWriter(fileName, true))
             {
                 fw.Write("C#: " + msg + "\n");

@@ -66,10 +66,13 @@ namespace SytaFen.Utils
         }
         WIN.SADebugLog("After load library " + dllName);
       }
-      // A missing export gives IntPtr.Zero here, and GetDelegateForFunctionPointer then throws
-      // rather than returning null.
+      // A missing export gives IntPtr.Zero here, and null is returned as for a missing library.
       IntPtr funcIP = WIN.GetProcAddress(mod_ptr, procName);
       WIN.SADebugLog("Function \"" + procName + "\" address is " + funcIP.ToString());
+      if (funcIP == System.IntPtr.Zero)
+      {
+        return default(T);
+      }
 
       object result = System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(funcIP, typeof(T));
       return result as T;
@@ -101,8 +104,9 @@ namespace SytaFen.Utils
       string path = System.Environment.GetFolderPath
         (System.Environment.SpecialFolder.ApplicationData);
       path += @"\Sql Assistant\10.0\sytaFen.log";
-      // Opened in append mode and closed on every call, so each message costs a file open; the
-      // folder must already exist or the writer throws.
+      // Opened in append mode and closed on every call, so each message costs a file open; a
+      // missing folder is created first.
+      System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
       using (System.IO.StreamWriter stream
                 = new System.IO.StreamWriter(path, true))
       {
