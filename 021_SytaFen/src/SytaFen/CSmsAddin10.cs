@@ -81,13 +81,6 @@ namespace SytaFen
             }
         }
 
-        ~CSmsAddin10()
-        {
-            Clear();
-            if (menus != null)
-                menus.Clear();
-        }
-
         private void LogError(Exception e, string ctx, string msg)
         {
             UTL.LogError(e, ctx, msg);
@@ -194,6 +187,7 @@ namespace SytaFen
                             tmp.SetPixel(x, y, Color.FromArgb(0, 254, 0)); // same as in AddMenuItem()
 
                 btn.Picture = ImageConverter.ImageToIPicture(tmp);
+                tmp.Dispose();
             }
             catch
             {
@@ -257,7 +251,7 @@ namespace SytaFen
                 if (!fromBack)
                     return ((CommandBars)dte.CommandBars)[menuName]; // MenuBar/"SQL Editor Context Menu";
                 // Scans from the end, so the last bar with this name wins when several share it.
-                for (int i = menuBars.Count - 1; i >= 0; i--)
+                for (int i = menuBars.Count; i >= 1; i--)
                     if (menuBars[i].Name == menuName)
                         return menuBars[i];
             }
