@@ -45,18 +45,21 @@ namespace SytaFen {
         protected override void OnDrawItem(DrawItemEventArgs e) {
             Rectangle rect = new Rectangle(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
             if ((e.State & DrawItemState.Selected) != 0) {
-                e.Graphics.FillRectangle(new SolidBrush(SystemColors.MenuHighlight), rect);
+                e.Graphics.FillRectangle(SystemBrushes.MenuHighlight, rect);
             } else {
-                e.Graphics.FillRectangle(new SolidBrush(SystemColors.Menu), rect);
+                e.Graphics.FillRectangle(SystemBrushes.Menu, rect);
             }
             // CtxMenu also sets the measured size, so CtxMenuSel should keep the same dimensions
             // or the highlighted logo will overflow or be clipped.
+            // Each read of a resource gives a new bitmap, disposed once drawn.
             Bitmap image = Resources_Ssms.CtxMenu;
             if ((e.State & DrawItemState.Selected) != 0) {
+                image.Dispose();
                 image = Resources_Ssms.CtxMenuSel;
             }
             e.Graphics.DrawImage(image,
                 new Rectangle(e.Bounds.Left + 17, e.Bounds.Top + 2, image.Width, image.Height));
+            image.Dispose();
         }
 
         protected override void OnMeasureItem(MeasureItemEventArgs e) {
@@ -84,7 +87,10 @@ namespace SytaFen {
         }
 
         protected override void OnMeasureItem(MeasureItemEventArgs e) {
-            SizeF sz = e.Graphics.MeasureString(txt, SystemInformation.MenuFont, 1000, new StringFormat());
+            SizeF sz;
+            using (StringFormat format = new StringFormat()) {
+                sz = e.Graphics.MeasureString(txt, SystemInformation.MenuFont, 1000, format);
+            }
             // The 20 pixels reserve the icon column: images start 2 pixels in and text starts at
             // 20, so a 16-pixel icon fits before the caption.
             e.ItemWidth = (int)Math.Ceiling(sz.Width) + 20;
@@ -96,9 +102,9 @@ namespace SytaFen {
         protected override void OnDrawItem(DrawItemEventArgs e) {
             Rectangle rect = new Rectangle(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
             if ((e.State & DrawItemState.Selected) != 0) {
-                e.Graphics.FillRectangle(new SolidBrush(SystemColors.MenuHighlight), rect);
+                e.Graphics.FillRectangle(SystemBrushes.MenuHighlight, rect);
             } else {
-                e.Graphics.FillRectangle(new SolidBrush(SystemColors.Menu), rect);
+                e.Graphics.FillRectangle(SystemBrushes.Menu, rect);
             }
             if (img != null) {
                 e.Graphics.DrawImage(img, new Rectangle(e.Bounds.Left + 2, e.Bounds.Top + 1, img.Width, img.Height));
@@ -106,11 +112,11 @@ namespace SytaFen {
             Brush txtBrush;
             // A disabled item uses gray text even when highlighted.
             if (!Enabled) {
-                txtBrush = new SolidBrush(SystemColors.GrayText);
+                txtBrush = SystemBrushes.GrayText;
             } else if ((e.State & DrawItemState.Selected) != 0) {
-                txtBrush = new SolidBrush(SystemColors.HighlightText);
+                txtBrush = SystemBrushes.HighlightText;
             } else {
-                txtBrush = new SolidBrush(SystemColors.MenuText);
+                txtBrush = SystemBrushes.MenuText;
             }
             e.Graphics.DrawString(txt, SystemInformation.MenuFont, txtBrush,
                 e.Bounds.Left + 20, e.Bounds.Top + 2);

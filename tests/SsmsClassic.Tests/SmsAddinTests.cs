@@ -5,6 +5,7 @@ using System.Data.SqlTypes;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DteStandIn;
@@ -79,6 +80,44 @@ namespace SsmsClassic.Tests
       Assert.Equal("PrefsShow about=1", Records("PrefsShow").Single());
     }
 
+    // In an SSMS without the results grid's context menu the core's menus are built all the same.
+    [Fact]
+    public void MenusWithoutTheGridMenu()
+    {
+      SsmsHost.Ssms other = new SsmsHost.Ssms("2012");
+      other.Bars.Find(Grid).Delete();
+      try
+      {
+        other.LoadAddIn("SytaFen.SmsAddin", "SytaFen.CSmsAddin");
+        ((IBars)new CSmsAddin()).SetMenuItem("Format", 0, 0, 60915, 0, 0, IntPtr.Zero);
+        Assert.NotNull(other.Bars.Find("MenuBar").Find(Product, "Format"));
+      }
+      finally
+      {
+        host.LoadAddIn("SytaFen.SmsAddin", "SytaFen.CSmsAddin");
+      }
+    }
+
+    // A DTE version shorter than a year ("9.0") loads no Object Explorer add-in, and the start
+    // goes on: the document manager is handed to the core.
+    [Fact]
+    public void StartsWithAShortVersion()
+    {
+      FieldInfo[] state = typeof(SSMS_IDE).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+      object[] kept = state.Select(f => f.GetValue(null)).ToArray();
+      SSMS_IDE.dte = null;
+      try
+      {
+        SSMS_IDE.Init(new SsmsHost.Ssms("9.0").Dte);
+        Assert.EndsWith(" kept=1", Records("DocumentManagerEntry").Single());
+      }
+      finally
+      {
+        for (int i = 0; i < state.Length; i++)
+          state[i].SetValue(null, kept[i]);
+      }
+    }
+
     // The core opens a file and works on documents through the document manager it was handed.
     [Fact]
     public void CoreOpensFilesAndWorksOnDocuments()
@@ -112,6 +151,33 @@ namespace SsmsClassic.Tests
       Assert.Equal(new long[] { 2, 2 }, new[] { found.Y, found.X });
     }
 
+    // Find with an invalid regular expression warns (the warning is closed as soon as it shows).
+    [Fact]
+    public void FindValueWarnsOfAnInvalidPattern()
+    {
+      Click(Grid, Product, "Find Value...");
+      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
+      ((CheckBox)dialog.Controls.Find("chbRegExpr", true)[0]).Checked = true;
+      dialog.Controls["cbText"].Text = "b(";
+      string warning = null;
+      using (Timer close = new Timer { Interval = 50 })
+      {
+        close.Tick += delegate
+        {
+          Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+          if (box != null)
+          {
+            warning = box.Text;
+            box.Close();
+          }
+        };
+        close.Start();
+        ((Button)dialog.Controls["btnFind"]).PerformClick();
+      }
+      dialog.Close();
+      Assert.Equal("Warning", warning);
+    }
+
     static GridColumnsPane OpenColumnsPane()
     {
       Click(Grid, Product, "Columns...");
@@ -143,6 +209,27 @@ namespace SsmsClassic.Tests
       pane.Parent.Hide();
     }
 
+    // Before the documents are known the pane lists nothing, and a click on a header sorts nothing.
+    [Fact]
+    public void ColumnsPaneSortsBeforeDocuments()
+    {
+      saDocuments docs = SSMS_IDE.Documents;
+      SSMS_IDE.Documents = null;
+      try
+      {
+        GridColumnsPane pane = new GridColumnsPane();
+        DataGridView columns = (DataGridView)pane.Controls.Find("columnsGrid", true)[0];
+        typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
+          .Invoke(columns, new object[] { new DataGridViewCellMouseEventArgs(3, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+        Assert.Empty(pane.ColumnInfos);
+        pane.Dispose();
+      }
+      finally
+      {
+        SSMS_IDE.Documents = docs;
+      }
+    }
+
     // Grid data commands hand the grid to the core: the selected rows, or all of it.
     [Fact]
     public void GridCommandsHandTheGridToTheCore()
@@ -157,9 +244,14 @@ namespace SsmsClassic.Tests
         + "cell0.0=\"2\" cell0.1=\"NULL\" cell0.2=\"7\" cell1.0=\"3\" cell1.1=\"Bob\" cell1.2=\"30.25\"", sent[0]);
       Assert.StartsWith("ExecOECommand IGridDataCommand command=0 columns=3 rows=3 ", sent[1]);
       IGridDataCommand data = new GridDataCommand(grid, GridDataCommandID.CopyAll);
-      Fetch(data, 2, t => t == "int" ? RawStrorage.rsINT32 : t.StartsWith("decimal") ? RawStrorage.rsDECIMALSTR : RawStrorage.rsWCHAR);
-      Assert.Equal(new[] { "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35", "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37" },
+      Fetch(data, 4, t => t == "int" ? RawStrorage.rsINT32 : t.StartsWith("decimal") ? RawStrorage.rsDECIMALSTR : RawStrorage.rsWCHAR);
+      Assert.Equal(new[] { "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35", "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37",
+        "FetchRow count=3 buf0=03000000 buf1=42006f006200 buf2=33302e3235", "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35" },
         Records("FetchRow"));
+      // Overlapping selections: every row once, from the first.
+      selection.Add(new BlockOfCells(0, 2) { Height = 2 });
+      grid.SelectedCells = selection;
+      Assert.Equal(3, new GridDataCommand(grid, GridDataCommandID.CopySelectedRows).RowsCount());
     }
 
     // The core asks for the grid column list (a command no menu entry has) and fetches its rows:
@@ -171,8 +263,33 @@ namespace SsmsClassic.Tests
       bool handled = false;
       ((IDTCommandTarget)addIn).Exec("SytaFen.CSmsAddin.GridCopyColumns", vsCommandExecOption.vsCommandExecOptionDoDefault, ref none, ref none, ref handled);
       Assert.StartsWith("ExecOECommand IGridDataCommand command=0 columns=5 rows=3 name0=", Records("ExecOECommand").Single());
-      Fetch(new GridColumns(), 1, t => t == "int" ? RawStrorage.rsINT32 : t == "bit" ? RawStrorage.rsBIT : RawStrorage.rsWCHAR);
+      Func<string, RawStrorage> raw = t => t == "int" ? RawStrorage.rsINT32 : t == "bit" ? RawStrorage.rsBIT : RawStrorage.rsWCHAR;
+      GridColumns list = new GridColumns();
+      Fetch(list, 1, raw);
       Assert.Equal("FetchRow count=5 buf0=31002e003100 buf1=01000000 buf2=49006400 buf3=69006e007400 buf4=00", Records("FetchRow").Single());
+      // After a reload, and past the last row, the rows start again at the first.
+      list.LoadGridInfo();
+      Fetch(list, 4, raw);
+      string[] rows = Records("FetchRow");
+      Assert.Equal(new[] { rows[0], rows[0] }, new[] { rows[1], rows[4] });
+    }
+
+    // A result container without a grid gives no columns; the others are listed.
+    [Fact]
+    public void ColumnListSkipsAContainerWithoutGrid()
+    {
+      SsmsHost.QueryWindow other = host.OpenQuery("SQLQuery2.sql", "", "select 1");
+      other.AddResults(new[] { new ResultColumn { Name = "x", TypeName = "int", Size = 4 } }, new object[] { new SqlInt32(1) });
+      object container = SSMS_IDE.ResultGridContainers(other.Script).Cast<object>().Single();
+      container.GetType().GetField("m_grid").SetValue(container, null);
+      try
+      {
+        Assert.Equal(new[] { "Id", "Name", "Amount" }, new GridColumns().Select(c => c.ColumnName));
+      }
+      finally
+      {
+        other.Close(vsSaveChanges.vsSaveChangesNo);
+      }
     }
 
     // The core's IDbManager takes the query editor's own connection (SQLite here), connecting the

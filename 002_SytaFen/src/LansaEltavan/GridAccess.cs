@@ -446,10 +446,10 @@ namespace SytaFen
 						}
 						int length = data.Length;
 						IntPtr buffer = f.AllocBuf(length);
-						// A zero buffer stops the row early; no later columns are written.
+						// A zero buffer stops the row early; no later columns are written, and the
+						// finally block releases the wrapper.
 						if (buffer == IntPtr.Zero)
 						{
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
 							return;
 						}
 						if (length>0) System.Runtime.InteropServices.Marshal.Copy(data, 0, buffer, length);
@@ -467,6 +467,8 @@ namespace SytaFen
 		// Copy from selected grid into buffer in FetchRow for one row
 		public void FetchRow(IntPtr fo)
 		{
+			// A fetch past the last row starts again at the first.
+			if (curRow >= rows.Count) curRow = 0;
 			GridDataCommand.RowToBuffer(fo, ColumnsCount(), delegate(int c) 
 			{
 				object o = Grid.GetCellData(rows[curRow], (int)cols[c]);

@@ -48,6 +48,7 @@ namespace SytaFen
 			// With no documents the current list is kept as it is.
 			if (SSMS_IDE.Documents==null) return;
 			Clear();
+			curRow = 0;
 			foreach (var e1 in SSMS_IDE.Documents.EditorWindows)
 			{
 				object w = e1.Value;
@@ -74,23 +75,23 @@ namespace SytaFen
 						Control grid = (Control)REF.GetField(c1, "m_grid");
 
 
-						// The handler is attached before the null check and again on every reload,
-						// so one grid can end up with several handlers.
-						grid.GotFocus += (sender, e) =>
-						{
-							try
-							{
-								FocusedGrid = (Control)sender;
-								if (this.FocusedGridChanged != null) this.FocusedGridChanged(this, EventArgs.Empty);
-							}
-							catch
-							{
-	
-							}
-						};
-
 						if (grid != null)
 						{
+							// The handler is attached again on every reload, so one grid can end up
+							// with several handlers.
+							grid.GotFocus += (sender, e) =>
+							{
+								try
+								{
+									FocusedGrid = (Control)sender;
+									if (this.FocusedGridChanged != null) this.FocusedGridChanged(this, EventArgs.Empty);
+								}
+								catch
+								{
+	
+								}
+							};
+
 							GridAccessor g = new GridAccessor(grid);
 							
 							
@@ -202,12 +203,13 @@ namespace SytaFen
 		// Copy column name from sorted list into buffer in FetchRow for one row
 		public void FetchRow(IntPtr fo)
 		{
+			// Rows are taken in order from 0; LoadGridInfo starts them again, and so does a fetch
+			// past the last row.
+			if (curRow >= Count) curRow = 0;
 			GridDataCommand.RowToBuffer(fo, ColumnsCount(), delegate(int c)
 			{
 				return GetCellValue(curRow, c);
 			});
-			// Rows are taken in order from 0; the counter is never reset, so a reload does not
-			// restart it.
 			curRow++;
 		}
 		

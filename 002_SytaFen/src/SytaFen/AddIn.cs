@@ -439,15 +439,19 @@ namespace SytaFen
             }
           }
           btn.Picture = ImageConverter.ImageToIPicture(clone);
+          clone.Dispose();
         }
         else
         {
           btn.Picture = ImageConverter.ImageToIPicture(bmp);
           // Older hosts need a separate mask; CreateMask turns every non-background pixel black.
-          btn.Mask = ImageConverter.ImageToIPicture(ImageConverter.CreateMask(bmp));
+          using (Bitmap mask = ImageConverter.CreateMask(bmp))
+            btn.Mask = ImageConverter.ImageToIPicture(mask);
         }
       }
       catch { }
+      // The pictures are copies, so the bitmap made from the handle goes here.
+      bmp.Dispose();
     }
 
     private void MenuItemClick(CommandBarButton item, ref bool cancelDefault)
@@ -483,10 +487,10 @@ namespace SytaFen
                 {
                   if (GetID(menu) == parentId)
                   {
-                    foreach (CommandBarControl ctrl in menu.Controls)
-                      // Delete all submenu controls
-                      if (GetID(ctrl) > 65535)
-                        ctrl.Delete(false);
+                    // Delete all submenu controls, from the last, so deleting skips none
+                    for (int i = menu.Controls.Count; i > 0; i--)
+                      if (GetID(menu.Controls[i]) > 65535)
+                        menu.Controls[i].Delete(false);
                   }
                 }
                 break;
@@ -586,9 +590,9 @@ namespace SytaFen
           gridMenus = new ArrayList();
           foreach (Command cmd in dte.Commands)
             if (cmd.Name.StartsWith("SytaFen.CSmsAddin")) cmd.Delete();
-          if (addIn != null)
+          var gridBar = GetBar(bars, "SQL Results Grid Tab Context");
+          if (addIn != null && gridBar != null)
           {
-            var gridBar = GetBar(bars, "SQL Results Grid Tab Context");
             // Inserted at position 1, so the host's former first item is now index 2 and gets the
             // group line.
             gridMenu = (CommandBarPopup)gridBar.Controls.Add(MsoControlType.msoControlPopup, 1, "", 1, true);

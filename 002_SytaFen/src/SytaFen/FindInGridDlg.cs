@@ -152,7 +152,16 @@ namespace SytaFen
                     rxo |= RegexOptions.IgnoreCase;
                 }
 
-                regExpr = new Regex(searchStr, rxo);
+                try
+                {
+                    regExpr = new Regex(searchStr, rxo);
+                }
+                catch (ArgumentException ex)
+                {
+                    // An invalid pattern is shown to the user as a warning.
+                    MessageBox.Show(ex.Message, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+                }
             }
             else
             {

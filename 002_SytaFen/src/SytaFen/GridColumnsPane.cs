@@ -24,7 +24,7 @@ namespace SytaFen
         public static int MatchMethod = 0;
         private int IntMatchMethod;
 
-        private List<ColumnInfo> FilteredCols;
+        private List<ColumnInfo> FilteredCols = new List<ColumnInfo>();
 
         private bool Initialized;
 
@@ -57,19 +57,28 @@ namespace SytaFen
                 }
             };
 
-            SSMS_IDE.ActiveDocumentChanged += (sender, e) =>
+            EventHandler documentChanged = (sender, e) =>
             {
                 if (IntOnlyCurDocument)
                 {
                     FilterColumns();
                 }
             };
+            SSMS_IDE.ActiveDocumentChanged += documentChanged;
 
-            SSMS_IDE.DocumentResultsChanged += (sender, e) =>
+            EventHandler resultsChanged = (sender, e) =>
             {
                 // Results change in bursts, so the reload is deferred to the timer tick, which
                 // also stops the timer so it runs once per burst.
                 timerRefresh.Start();
+            };
+            SSMS_IDE.DocumentResultsChanged += resultsChanged;
+
+            // The static events let a closed pane go.
+            Disposed += (sender, e) =>
+            {
+                SSMS_IDE.ActiveDocumentChanged -= documentChanged;
+                SSMS_IDE.DocumentResultsChanged -= resultsChanged;
             };
 
             FilterColumns();
@@ -149,9 +158,9 @@ namespace SytaFen
                 }
             }
 
-            // A new list is bound on every filter pass, which drops any current sort order;
-            // RefreshData sorts again afterwards.
+            // A new list is bound on every filter pass, and sorted again in the current order.
             gridColumnsBindingSource.DataSource = FilteredCols;
+            SortGridView();
 
         }
 

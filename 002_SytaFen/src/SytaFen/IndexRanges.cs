@@ -38,9 +38,8 @@ namespace SytaFen
             }
 
             int j = i;
-            // Ranges starting at or before last overlap the new one, but a range starting at
-            // last+1 is kept separate.
-            while (j < Items.Count && Items[j].first <= last)
+            // Ranges starting at or before last+1 overlap or touch the new one and are merged.
+            while (j < Items.Count && Items[j].first <= last + 1)
             {
                 j++;
             }
@@ -51,8 +50,12 @@ namespace SytaFen
             }
             else
             {
-                // Only the end is widened; the start of Items[i] is kept even when first is lower,
-                // so adding 0..2 to [1..4] yields [1..4].
+                // The start is lowered and the end widened to cover both, so adding 0..2 to [1..4]
+                // yields [0..4].
+                if (first < Items[i].first)
+                {
+                    Items[i].first = first;
+                }
                 if (Items[j - 1].last > last)
                 {
                     Items[i].last = Items[j - 1].last;

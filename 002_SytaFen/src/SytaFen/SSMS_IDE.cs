@@ -71,9 +71,9 @@ namespace SytaFen
 			// Load Object Explorer assembly
 			int ssmsYear;
 			// The first four characters of the IDE version are read as a year; anything not above
-			// 2000 skips Object Explorer loading. A version string shorter than four characters
-			// throws here.
-			if (Int32.TryParse(ideVersion.Substring(0, 4), out ssmsYear) && ssmsYear > 2000)
+			// 2000, or a version string shorter than four characters, skips Object Explorer
+			// loading.
+			if (ideVersion.Length >= 4 && Int32.TryParse(ideVersion.Substring(0, 4), out ssmsYear) && ssmsYear > 2000)
 			{
 				string OEAssembly = null;
 				if (ssmsYear >= 2018)

@@ -143,15 +143,16 @@ namespace SytaFen
 			}
 			catch
 			{
-				try
-				{
-					Window win = dte.ItemOperations.NewFile("General\\Text File", "", Constants.vsViewKindPrimary);
-					if (win != null)
-						return new saDocument(win.Document);
-				}
-				catch 
-				{		
-				}
+			}
+
+			try
+			{
+				Window win = dte.ItemOperations.NewFile("General\\Text File", "", Constants.vsViewKindPrimary);
+				if (win != null)
+					return new saDocument(win.Document);
+			}
+			catch 
+			{		
 			}
 			return null;
 		}

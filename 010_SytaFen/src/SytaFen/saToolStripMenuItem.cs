@@ -12,7 +12,9 @@ namespace SytaFen
       base.OnPaint(e);
       // The extra image is drawn over the item 36 pixels from the left and 5 from the top of the
       // clip rectangle, after the base paint so it is not painted over.
-      e.Graphics.DrawImage(Resources_Ssms.CtxMenu, new Rectangle(e.ClipRectangle.Left + 36, e.ClipRectangle.Top + 5, Resources_Ssms.CtxMenu.Width, Resources_Ssms.CtxMenu.Height));
+      // Each read of the resource gives a new bitmap, so it is read once and disposed once drawn.
+      using (Bitmap logo = Resources_Ssms.CtxMenu)
+        e.Graphics.DrawImage(logo, new Rectangle(e.ClipRectangle.Left + 36, e.ClipRectangle.Top + 5, logo.Width, logo.Height));
     }
     protected override void OnLayout(LayoutEventArgs e)
     {
