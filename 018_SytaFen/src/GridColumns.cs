@@ -54,6 +54,7 @@ namespace SytaFen
             }
 
             Clear();
+            curRow = 0;
 
             // Only documents already recorded in EditorWindows, i.e. activated editors, are
             // listed.
@@ -188,10 +189,12 @@ namespace SytaFen
         }
 
         /// <summary>
-        /// Each call consumes the next list entry; curRow is not reset when the list reloads.
+        /// Each call consumes the next list entry; LoadGridInfo starts them again, and so does a
+        /// fetch past the last entry.
         /// </summary>
         public void FetchRow(IntPtr fo)
         {
+            if (curRow >= Count) curRow = 0;
             GridDataCommand.RowToBuffer(fo, ColumnsCount(), (int c) => 
             {
                 return GetCellValue(curRow, c);

@@ -31,7 +31,7 @@ namespace SytaFen
 		private int sortCol = -1;
 		private int sortDir = 1;
 
-		private List<ColumnInfo>        FilteredCols;
+		private List<ColumnInfo>        FilteredCols = new List<ColumnInfo>();
 		private Boolean Initialized;
 
 		public GridColumnsPane()
@@ -71,8 +71,8 @@ namespace SytaFen
 		}
 
 		/// <summary>
-		/// Rebuilds FilteredCols from ColumnInfos by scope and name, and drops any sort order
-		/// applied before.
+		/// Rebuilds FilteredCols from ColumnInfos by scope and name, and sorts it again in the
+		/// current order.
 		/// </summary>
 		private void FilterColumns()
 		{
@@ -135,6 +135,7 @@ namespace SytaFen
 					FilteredCols.Add(colInfo);
 			}
 			gridColumnsBindingSource.DataSource = FilteredCols;
+			SortGridView();
 		}
 
 		private void edFilterChanged(object sender, EventArgs e)

@@ -23,9 +23,9 @@ namespace SytaFen
 				return;
 			}
 			int m;
-			// m stops after the last range starting at or before last; ranges n to m - 1 all merge
-			// into Items[n].
-			for (m = n; m < Items.Count && Items[m].first <= last; m++) ;
+			// m stops after the last range starting at or before last + 1; ranges n to m - 1 all
+			// merge into Items[n].
+			for (m = n; m < Items.Count && Items[m].first <= last + 1; m++) ;
 			if (m == n)
 			{
 				Items.Insert(n, new IndexRange { first = first, last = last });

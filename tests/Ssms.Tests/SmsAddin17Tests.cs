@@ -151,38 +151,6 @@ namespace Ssms.Tests
       Assert.Equal(new long[] { 2, 2 }, new[] { found.Y, found.X });
     }
 
-    // A malformed regular expression is reported as a warning, not thrown out of the Find click.
-    [Fact]
-    public void FindValueWarnsOfMalformedPattern()
-    {
-      Click(Grid, Product, "Find Value...");
-      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
-      dialog.Controls["cbText"].Text = "(bob";
-      ((CheckBox)dialog.Controls["gbOptions"].Controls["chbRegExpr"]).Checked = true;
-      string shown = null;
-      Timer answer = new Timer { Interval = 50 };
-      answer.Tick += delegate
-      {
-        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Warning");
-        if (box != null)
-        {
-          shown = box.Text;
-          box.Close();
-        }
-      };
-      answer.Start();
-      try
-      {
-        ((Button)dialog.Controls["btnFind"]).PerformClick();
-      }
-      finally
-      {
-        answer.Dispose();
-        dialog.Close();
-      }
-      Assert.Equal("Warning", shown);
-    }
-
     // Without the VS package "Find Column..." opens the columns pane as a tool window; closed, it
     // leaves SSMS_IDE's events as they were.
     [Fact]
@@ -195,25 +163,6 @@ namespace Ssms.Tests
       Assert.Equal(new[] { "Id int", "Name nvarchar(50)", "Amount decimal(10,2)" }, pane.ColumnInfos.Select(c => c.ColumnName + " " + c.ColumnType));
       pane.Parent.Dispose();
       Assert.Equal(before, new[] { handlers("ActiveDocumentChanged"), handlers("DocumentResultsChanged") });
-    }
-
-    // A result container without a grid is left out of the column list.
-    [Fact]
-    public void ColumnListSkipsResultWithoutGrid()
-    {
-      object results = typeof(SqlScriptEditorControl).GetField("m_sqlResultsControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(query.Script);
-      object page = results.GetType().GetField("m_gridResultsPage").GetValue(results);
-      IList containers = (IList)page.GetType().GetField("m_gridContainers").GetValue(page);
-      object empty = Activator.CreateInstance(containers[0].GetType());
-      containers.Insert(0, empty);
-      try
-      {
-        Assert.Equal(new[] { "Id", "Name", "Amount" }, new GridColumns().Select(c => c.ColumnName));
-      }
-      finally
-      {
-        containers.Remove(empty);
-      }
     }
 
     // Grid data commands hand the grid to the core; overlapping selected blocks give each row once.
@@ -240,11 +189,17 @@ namespace Ssms.Tests
       IGridDataCommand data = new GridDataCommand(grid, GridDataCommandID.CopyAll);
       IGridDataCommand columns = new GridColumns();
       Fetch(data, 2, t => t == "int" ? RawStrorage.rsINT32 : t.StartsWith("decimal") ? RawStrorage.rsDECIMALSTR : RawStrorage.rsWCHAR);
-      Fetch(columns, 1, t => t == "int" ? RawStrorage.rsINT32 : t == "bit" ? RawStrorage.rsBIT : RawStrorage.rsWCHAR);
+      Func<string, RawStrorage> raw = t => t == "int" ? RawStrorage.rsINT32 : t == "bit" ? RawStrorage.rsBIT : RawStrorage.rsWCHAR;
+      Fetch(columns, 1, raw);
       Assert.Equal(new[] { "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35",
                            "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37",
                            "FetchRow count=5 buf0=31002e003100 buf1=01000000 buf2=49006400 buf3=69006e007400 buf4=00" },
                    File.ReadAllLines(log));
+      // After a reload, and past the last entry, the list starts again at its first.
+      ((GridColumns)columns).LoadGridInfo();
+      Fetch(columns, 4, raw);
+      string[] rows = File.ReadAllLines(log);
+      Assert.Equal(new[] { rows[2], rows[2] }, new[] { rows[3], rows[6] });
     }
   }
 }

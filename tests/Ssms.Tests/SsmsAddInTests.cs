@@ -2,17 +2,20 @@ using System;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using EnvDTE;
 using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
 using SsmsHost;
 using SytaFen;
 using SytaFen.Dbm;
+using Xunit;
 
 // What the SSMS add-in tests (002, 017, 018) share: the SSMS host with one query window and its
 // result grid, started once per test process (the add-ins keep their state in statics), and the
-// native stand-ins' records, one file per test.
+// native stand-ins' records, one file per test; and the tests that run alike on each add-in.
 public abstract class SsmsAddInTests : IDisposable
 {
   protected const string Grid = "SQL Results Grid Tab Context";
@@ -100,5 +103,72 @@ public abstract class SsmsAddInTests : IDisposable
   protected static void Click(string bar, params string[] captions)
   {
     host.Bars.Find(bar).Find(captions).Execute();
+  }
+
+  // Find with an invalid regular expression warns (the warning is closed as soon as it shows).
+  [Fact]
+  public void FindValueWarnsOfAnInvalidPattern()
+  {
+    Click(Grid, Product, "Find Value...");
+    Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
+    ((CheckBox)dialog.Controls.Find("chbRegExpr", true)[0]).Checked = true;
+    dialog.Controls["cbText"].Text = "b(";
+    string warning = null;
+    using (Timer close = new Timer { Interval = 50 })
+    {
+      close.Tick += delegate
+      {
+        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+        if (box != null)
+        {
+          warning = box.Text;
+          box.Close();
+        }
+      };
+      close.Start();
+      ((Button)dialog.Controls["btnFind"]).PerformClick();
+    }
+    dialog.Close();
+    Assert.Equal("Warning", warning);
+  }
+
+  // Before the documents are known the pane lists nothing, and a click on a header sorts nothing.
+  [Fact]
+  public void ColumnsPaneSortsBeforeDocuments()
+  {
+    saDocuments docs = SSMS_IDE.Documents;
+    SSMS_IDE.Documents = null;
+    try
+    {
+      GridColumnsPane pane = new GridColumnsPane();
+      DataGridView columns = (DataGridView)pane.Controls.Find("columnsGrid", true)[0];
+      typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
+        .Invoke(columns, new object[] { new DataGridViewCellMouseEventArgs(3, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+      Assert.Empty(pane.ColumnInfos);
+      pane.Dispose();
+    }
+    finally
+    {
+      SSMS_IDE.Documents = docs;
+    }
+  }
+
+  // A result container without a grid gives no columns; the others are listed.
+  [Fact]
+  public void ColumnListSkipsAContainerWithoutGrid()
+  {
+    string[] listed = new GridColumns().Select(c => c.ColumnName).ToArray();
+    SsmsHost.QueryWindow other = host.OpenQuery("SQLQuery2.sql", "", "select 1");
+    other.AddResults(new[] { new ResultColumn { Name = "x", TypeName = "int", Size = 4 } }, new object[] { new SqlInt32(1) });
+    object container = SSMS_IDE.ResultGridContainers(other.Script).Cast<object>().Single();
+    container.GetType().GetField("m_grid").SetValue(container, null);
+    try
+    {
+      Assert.Equal(listed, new GridColumns().Select(c => c.ColumnName));
+    }
+    finally
+    {
+      other.Close(vsSaveChanges.vsSaveChangesNo);
+    }
   }
 }

@@ -151,33 +151,6 @@ namespace SsmsClassic.Tests
       Assert.Equal(new long[] { 2, 2 }, new[] { found.Y, found.X });
     }
 
-    // Find with an invalid regular expression warns (the warning is closed as soon as it shows).
-    [Fact]
-    public void FindValueWarnsOfAnInvalidPattern()
-    {
-      Click(Grid, Product, "Find Value...");
-      Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Name == "FindInGridDlg");
-      ((CheckBox)dialog.Controls.Find("chbRegExpr", true)[0]).Checked = true;
-      dialog.Controls["cbText"].Text = "b(";
-      string warning = null;
-      using (Timer close = new Timer { Interval = 50 })
-      {
-        close.Tick += delegate
-        {
-          Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-          if (box != null)
-          {
-            warning = box.Text;
-            box.Close();
-          }
-        };
-        close.Start();
-        ((Button)dialog.Controls["btnFind"]).PerformClick();
-      }
-      dialog.Close();
-      Assert.Equal("Warning", warning);
-    }
-
     static GridColumnsPane OpenColumnsPane()
     {
       Click(Grid, Product, "Columns...");
@@ -209,27 +182,6 @@ namespace SsmsClassic.Tests
       pane.Parent.Hide();
     }
 
-    // Before the documents are known the pane lists nothing, and a click on a header sorts nothing.
-    [Fact]
-    public void ColumnsPaneSortsBeforeDocuments()
-    {
-      saDocuments docs = SSMS_IDE.Documents;
-      SSMS_IDE.Documents = null;
-      try
-      {
-        GridColumnsPane pane = new GridColumnsPane();
-        DataGridView columns = (DataGridView)pane.Controls.Find("columnsGrid", true)[0];
-        typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
-          .Invoke(columns, new object[] { new DataGridViewCellMouseEventArgs(3, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
-        Assert.Empty(pane.ColumnInfos);
-        pane.Dispose();
-      }
-      finally
-      {
-        SSMS_IDE.Documents = docs;
-      }
-    }
-
     // Grid data commands hand the grid to the core: the selected rows, or all of it.
     [Fact]
     public void GridCommandsHandTheGridToTheCore()
@@ -244,9 +196,8 @@ namespace SsmsClassic.Tests
         + "cell0.0=\"2\" cell0.1=\"NULL\" cell0.2=\"7\" cell1.0=\"3\" cell1.1=\"Bob\" cell1.2=\"30.25\"", sent[0]);
       Assert.StartsWith("ExecOECommand IGridDataCommand command=0 columns=3 rows=3 ", sent[1]);
       IGridDataCommand data = new GridDataCommand(grid, GridDataCommandID.CopyAll);
-      Fetch(data, 4, t => t == "int" ? RawStrorage.rsINT32 : t.StartsWith("decimal") ? RawStrorage.rsDECIMALSTR : RawStrorage.rsWCHAR);
-      Assert.Equal(new[] { "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35", "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37",
-        "FetchRow count=3 buf0=03000000 buf1=42006f006200 buf2=33302e3235", "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35" },
+      Fetch(data, 2, t => t == "int" ? RawStrorage.rsINT32 : t.StartsWith("decimal") ? RawStrorage.rsDECIMALSTR : RawStrorage.rsWCHAR);
+      Assert.Equal(new[] { "FetchRow count=3 buf0=01000000 buf1=41006e006e00 buf2=31322e35", "FetchRow count=3 buf0=02000000 buf1=NULL buf2=37" },
         Records("FetchRow"));
       // Overlapping selections: every row once, from the first.
       selection.Add(new BlockOfCells(0, 2) { Height = 2 });
@@ -272,24 +223,6 @@ namespace SsmsClassic.Tests
       Fetch(list, 4, raw);
       string[] rows = Records("FetchRow");
       Assert.Equal(new[] { rows[0], rows[0] }, new[] { rows[1], rows[4] });
-    }
-
-    // A result container without a grid gives no columns; the others are listed.
-    [Fact]
-    public void ColumnListSkipsAContainerWithoutGrid()
-    {
-      SsmsHost.QueryWindow other = host.OpenQuery("SQLQuery2.sql", "", "select 1");
-      other.AddResults(new[] { new ResultColumn { Name = "x", TypeName = "int", Size = 4 } }, new object[] { new SqlInt32(1) });
-      object container = SSMS_IDE.ResultGridContainers(other.Script).Cast<object>().Single();
-      container.GetType().GetField("m_grid").SetValue(container, null);
-      try
-      {
-        Assert.Equal(new[] { "Id", "Name", "Amount" }, new GridColumns().Select(c => c.ColumnName));
-      }
-      finally
-      {
-        other.Close(vsSaveChanges.vsSaveChangesNo);
-      }
     }
 
     // The core's IDbManager takes the query editor's own connection (SQLite here), connecting the

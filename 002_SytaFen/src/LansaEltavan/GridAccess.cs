@@ -123,14 +123,14 @@ namespace SytaFen
 			colMax = 0;
 			long row1, row2;
 			int col1, col2;
+			bool first = true;
 			foreach (var c in sel)
 			{
 				GetSelNode(c, out row1, out row2, out col1, out col2);
-				// A column minimum of zero marks that no block has been taken yet, so the first
-				// block sets all four bounds; a later block whose left column is zero also takes
-				// this branch and replaces the bounds.
-				if (colMin==0)
+				// The first block sets all four bounds, and each later one widens them.
+				if (first)
 				{
+					first = false;
 					rowMin = row1;
 					rowMax = row2;
 					colMin = col1;
@@ -199,8 +199,9 @@ namespace SytaFen
 			sel.Clear();
 			AddCell(sel, 0, colIndex);
 			// One cell at row zero is stretched to the full row count, so the block covers the
-			// whole column.
-			REF.SetProp(((IList)sel)[0], "Height", ref _BlockOfCells_Height, RowCount);
+			// whole column; without the block type AddCell added none.
+			if (sel.Count > 0)
+				REF.SetProp(((IList)sel)[0], "Height", ref _BlockOfCells_Height, RowCount);
 			SelectedCells = sel;
 		}
 
@@ -467,8 +468,6 @@ namespace SytaFen
 		// Copy from selected grid into buffer in FetchRow for one row
 		public void FetchRow(IntPtr fo)
 		{
-			// A fetch past the last row starts again at the first.
-			if (curRow >= rows.Count) curRow = 0;
 			GridDataCommand.RowToBuffer(fo, ColumnsCount(), delegate(int c) 
 			{
 				object o = Grid.GetCellData(rows[curRow], (int)cols[c]);

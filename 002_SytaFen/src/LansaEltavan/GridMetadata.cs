@@ -23,9 +23,10 @@ namespace SytaFen
 			get 
 			{
 				string c = Document.ActiveWindow.Caption;
-				// The name is the window caption up to the first " - "; a caption without it makes
-				// the index -1 and the call throws.
-				return c.Substring(0, c.IndexOf(" - "));
+				// The name is the window caption up to the first " - "; a caption without it is
+				// taken whole.
+				int dash = c.IndexOf(" - ");
+				return dash < 0 ? c : c.Substring(0, dash);
 			}
 			set { }
 		}
@@ -77,9 +78,9 @@ namespace SytaFen
 
 						if (grid != null)
 						{
-							// The handler is attached again on every reload, so one grid can end up
-							// with several handlers.
-							grid.GotFocus += (sender, e) =>
+							// The equal handler of an earlier reload is taken off first, so one grid
+							// keeps one handler.
+							EventHandler onGotFocus = (sender, e) =>
 							{
 								try
 								{
@@ -91,6 +92,8 @@ namespace SytaFen
 	
 								}
 							};
+							grid.GotFocus -= onGotFocus;
+							grid.GotFocus += onGotFocus;
 
 							GridAccessor g = new GridAccessor(grid);
 							
