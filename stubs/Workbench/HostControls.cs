@@ -11,6 +11,8 @@ using MySQL.Utilities;
 
 namespace MySQL.Forms {
     public class ScintillaControl : Control {
+        // As .NET's Control.ToString gives it (Mono's leaves out the text).
+        public override string ToString() { return GetType().FullName + ", Text: " + Text; }
     }
 
     public class ContextMenuPanel : Panel {

@@ -209,7 +209,7 @@ namespace SytaFen {
                     saMenuCtx = new ToolStripMenuItem("SQL Assistant");
                     saMenu = new ToolStripMenuItem("SQL Assistant");
                 }
-                if (e.ToString() == "MySQL.Forms.ScintillaControl") {
+                if (e.GetType().ToString() == "MySQL.Forms.ScintillaControl") {
                     ContextMenuStrip cms = (ContextMenuStrip)REF.GetProp(e, "ContextMenuStrip");
                     // The Contains and first-item text checks keep the entry from being inserted
                     // again when the same context menu is revisited.

@@ -82,6 +82,11 @@ namespace SytaFen.Utils
 			IntPtr functionAddress = WIN.GetProcAddress(hModule, procName);
 
 			SADebugLog("Function \"" + procName + "\" address is " + functionAddress.ToString()); 
+			// A missing export gives a zero address, and null is returned as for a missing library.
+			if (functionAddress == IntPtr.Zero)
+			{
+				return null;
+			}
 			
 			Delegate fun = Marshal.GetDelegateForFunctionPointer(functionAddress, typeof(T));
 			return fun as T;
@@ -92,8 +97,7 @@ namespace SytaFen.Utils
 
 		/// <summary>
 		/// Writes only when the process was started with an argument beginning "sa:traceloglevel:".
-		/// The arguments are scanned once and the result is kept. StreamWriter throws if the log
-		/// folder does not exist.
+		/// The arguments are scanned once and the result is kept. A missing log folder is created.
 		/// </summary>
 		public static void SADebugLog(string msg)
 		{
@@ -114,6 +118,7 @@ namespace SytaFen.Utils
 			if (log.GetValueOrDefault(false))
 			{
 				string sLogPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\Sql Assistant\10.0\sytaFen.log";
+				Directory.CreateDirectory(Path.GetDirectoryName(sLogPath));
 				using (StreamWriter sw = new StreamWriter(sLogPath, true))
 				{
 					sw.Write("C#: " + msg + "\n");

@@ -71,8 +71,14 @@ namespace SytaFen
                 catch
                 {
                     // Fallback when the service lookup throws, taking the running DTE from the
-                    // running object table.
-                    dte = (DTE2)Marshal.GetActiveObject("VisualStudio.DTE.10.0");
+                    // running object table; with none running dte stays null.
+                    try
+                    {
+                        dte = (DTE2)Marshal.GetActiveObject("VisualStudio.DTE.10.0");
+                    }
+                    catch
+                    {
+                    }
                 }
 
                 // Hook window creation to fix menu layout problem with Windows 7/8
@@ -225,12 +231,13 @@ namespace SytaFen
                             int tmpId = GetID((CommandBarControl)item.Parent.Parent);
                             // The same submenu ID exists once under each top-level menu, so every
                             // copy is cleared.
+                            // Walked from the end, so a deletion shifts no control still to be read.
                             foreach (CommandBarPopup popup in menus)
                                 if (GetID(popup) == tmpId)
-                                    foreach (CommandBarControl ctl in popup.Controls)
+                                    for (int i = popup.Controls.Count; i >= 1; i--)
                                     {
-                                        if (GetID(ctl) > 0xFFFF) // delete history items
-                                            ctl.Delete(false);
+                                        if (GetID(popup.Controls[i]) > 0xFFFF) // delete history items
+                                            popup.Controls[i].Delete(false);
                                     }
                         }
                         break;

@@ -24,6 +24,9 @@ namespace SytaFen
         {
             // Kept static so OnStartupComplete can read the host version after connection.
             dte = (EnvDTE.DTE)((AddIn)addInInst).DTE;
+            // Loaded after start-up, the add-in gets no OnStartupComplete.
+            if (connectMode == ext_ConnectMode.ext_cm_AfterStartup)
+                OnStartupComplete(ref custom);
         }
 
 

@@ -21,10 +21,17 @@ namespace SytaFen.Eltavan {
 		private bool showCtx = false;
 		private bool showTop = false;
 		private int[] check_cmds = new int[] { 18,22,62,17,41,63 };
+		private System.Threading.SynchronizationContext ui = System.Threading.SynchronizationContext.Current;
 
 		public XtraBars() {}
 
 		// ~~ basic methods ~~
+
+		~XtraBars() {
+			// The finalizer runs on the finalizer thread, so Clear, which removes the menu links
+			// and disposes the menus, is posted to the thread that created the add-in.
+			try { if (ui!=null) ui.Post(delegate { Clear(); }, null); } catch {}
+		}
 
 		private void LogError(Exception e, string ctx, string msg) {
 			SA_DLL.LogError(e,ctx,msg);
