@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using DteStandIn;
 using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
-using Microsoft.VisualStudio.CommandBars;
 using SsmsHost;
 using SytaFen;
 using SytaFen.Dbm;
@@ -86,16 +85,7 @@ namespace Ssms.Tests
     [Fact]
     public void LastBarOfANameIsFound()
     {
-      Bar last = host.Bars.Define("Sql Editor Context Menu", MsoBarType.msoBarTypePopup, "Cu&t");
-      try
-      {
-        object found = typeof(CSmsAddin17).GetMethod("GetBar", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core.Bars, new object[] { "Sql Editor Context Menu", true });
-        Assert.Same(last, HostObject.Target(found));
-      }
-      finally
-      {
-        last.Delete();
-      }
+      AssertLastBarFound(core.Bars);
     }
 
     // The core opens a file, and works on documents through the document manager it was handed.

@@ -105,6 +105,22 @@ public abstract class SsmsAddInTests : IDisposable
     host.Bars.Find(bar).Find(captions).Execute();
   }
 
+  // The add-in's GetBar, asked from the back, finds the last of several bars with one name (as
+  // for the SQL editor's context menu), also when it is the last bar of all.
+  protected static void AssertLastBarFound(object addIn)
+  {
+    DteStandIn.Bar last = host.Bars.Define("Sql Editor Context Menu", Microsoft.VisualStudio.CommandBars.MsoBarType.msoBarTypePopup, "Cu&t");
+    try
+    {
+      object found = addIn.GetType().GetMethod("GetBar", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(addIn, new object[] { "Sql Editor Context Menu", true });
+      Assert.Same(last, DteStandIn.HostObject.Target(found));
+    }
+    finally
+    {
+      last.Delete();
+    }
+  }
+
   // Find with an invalid regular expression warns (the warning is closed as soon as it shows).
   [Fact]
   public void FindValueWarnsOfAnInvalidPattern()

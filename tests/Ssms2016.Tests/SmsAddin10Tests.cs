@@ -2,12 +2,10 @@ using System;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DteStandIn;
 using Microsoft.SqlServer.Management.UI.Grid;
 using Microsoft.SqlServer.Management.UI.VSIntegration.Editors;
-using Microsoft.VisualStudio.CommandBars;
 using SsmsHost;
 using SytaFen;
 using Xunit;
@@ -74,16 +72,7 @@ namespace Ssms2016.Tests
     [Fact]
     public void LastBarOfANameIsFound()
     {
-      Bar last = host.Bars.Define("Sql Editor Context Menu", MsoBarType.msoBarTypePopup, "Cu&t");
-      try
-      {
-        object found = typeof(CSmsAddin10).GetMethod("GetBar", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core.Bars, new object[] { "Sql Editor Context Menu", true });
-        Assert.Same(last, HostObject.Target(found));
-      }
-      finally
-      {
-        last.Delete();
-      }
+      AssertLastBarFound(core.Bars);
     }
 
     [Fact]
