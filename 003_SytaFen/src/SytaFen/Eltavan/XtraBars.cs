@@ -106,7 +106,7 @@ namespace SytaFen.Eltavan {
 				int id = (int)REF.GetProp(EventArgs_Item,"Tag",ref _Tag);
 				// The item's Tag holds its command id, posted as the wParam of a WM_COMMAND to the
 				// assistant's window; with a zero window the post goes nowhere.
-				WIN.PostMessage(menuWnd,0x0111,(UIntPtr)(ulong)id,IntPtr.Zero); // WM_COMMAND
+				WIN.PostMessage(menuWnd,0x0111,(UIntPtr)id,IntPtr.Zero); // WM_COMMAND
 			} catch {}
 		}
 
@@ -182,8 +182,7 @@ namespace SytaFen.Eltavan {
 
 		public bool AddMenus(IntPtr wnd) {
 			try {
-				bool r = GetPopup(wnd);
-				if(!r)
+				if(!GetPopup(wnd))
 					return false;
 				// add top menu
 				if (!menus.ContainsKey(0)) {
@@ -420,7 +419,7 @@ namespace SytaFen.Eltavan {
 			try {
 				// The main form is read from a static field of the host's global type, so null is
 				// passed as the instance.
-				object mainForm = REF.GetField(REF.GetType("Quest.Toad.Util.Global",toadCtrl),"mainForm",(object)null);
+				object mainForm = REF.GetField(REF.GetType("Quest.Toad.Util.Global",toadCtrl),"mainForm",null);
 				if(mainForm!=null)
 					menuMain = REF.GetProp(mainForm,"MenuBar");
 				else
