@@ -12,21 +12,21 @@ namespace SytaFen.Utils
 		{
 			try
 			{
-				// Despite its name, writeLog is the msgBox flag passed to LogErrorW; only the
+				// msgBox is the message-box flag passed to LogErrorW; only the
 				// "Connect" context gets 1, and that context logs just e.Message instead of the
 				// full exception.
-				int writeLog = ctx == "Connect" ? 1 : 0;  //we always want to know when a connection cannot be established
+				int msgBox = ctx == "Connect" ? 1 : 0;  //we always want to know when a connection cannot be established
 				string logText = "Context: " + ctx + "\n";
 				if(e != null)
 				{
-					if(writeLog == 0) logText += e.ToString();
+					if(msgBox == 0) logText += e.ToString();
 					else logText += "Message: " + e.Message;
 				}
 				else logText += "Message: " + msg;
 
 				// Any exception from the native call, such as a missing DLL, is swallowed so
 				// reporting never throws.
-				LogErrorW(logText, writeLog);
+				LogErrorW(logText, msgBox);
 			}
 			catch
 			{
