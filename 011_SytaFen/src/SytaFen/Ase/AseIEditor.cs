@@ -398,10 +398,10 @@ public class Editor : IEditor {
 
             int cOffs = ASE.FirstOffset(sel);
 
-            Marshal.WriteInt32((IntPtr) pos, cOffs); pos += 4;
-            Marshal.WriteInt32((IntPtr) pos, ASE.FirstPosition_Line(sel)); pos += 4;
-            Marshal.WriteInt32((IntPtr) pos, ASE.LastOffset(sel)); pos += 4;
-            Marshal.WriteInt32((IntPtr) pos, ASE.LastPosition_Line(sel));
+            Marshal.WriteInt32(pos, cOffs); pos += 4;
+            Marshal.WriteInt32(pos, ASE.FirstPosition_Line(sel)); pos += 4;
+            Marshal.WriteInt32(pos, ASE.LastOffset(sel)); pos += 4;
+            Marshal.WriteInt32(pos, ASE.LastPosition_Line(sel));
 
             return cOffs;
 

@@ -130,8 +130,7 @@ namespace SytaFen.Ase
                             Disconnect();
                             string sConn = (string)REF.GetProp(dc, "ConnectionString", ref _ConnectionString);
                             // dbType 1 selects SqlClient in Connect below.
-                            var ok = Connect(sConn, 1, "", "", false);
-                            if (ok == 1)
+                            if (Connect(sConn, 1, "", "", false) == 1)
                             {
                                 // The current server and database are remembered only on success,
                                 // so a failed connect is tried again next time.

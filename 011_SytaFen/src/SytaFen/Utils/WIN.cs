@@ -130,7 +130,7 @@ namespace SytaFen.Utils
                 c = str[j];
                 // Lower and upper case hex digits are both accepted: 'a' and 'A' are both 10.
                 // Other characters are not rejected.
-                buffer[i] = (byte)((ushort)(c > '9' ? (c > 'Z' ? (c - 'a') + 10 : (c - 'A') + 10) : (c - '0')) << 4);
+                buffer[i] = (byte)((c > '9' ? (c > 'Z' ? (c - 'a') + 10 : (c - 'A') + 10) : (c - '0')) << 4);
 
                 c = str[++j];
                 buffer[i] |= (byte)(c > '9' ? (c > 'Z' ? (c - 'a') + 10 : (c - 'A') + 10) : (c - '0'));
