@@ -463,7 +463,7 @@ namespace SytaFen
         {
           case 101: // Options menu item
             if (menuWnd != IntPtr.Zero)
-              WIN.PostMessage(menuWnd, 0x0111, (UIntPtr)61039, IntPtr.Zero);
+              WIN.PostMessage(menuWnd, WIN.WM_COMMAND, (UIntPtr)61039, IntPtr.Zero);
             else
               SA_DLL.PrefsShow(0);
             break;
@@ -474,7 +474,7 @@ namespace SytaFen
             break;
           
           default:
-            WIN.PostMessage(menuWnd, 0x0111, (UIntPtr)itemId, IntPtr.Zero);
+            WIN.PostMessage(menuWnd, WIN.WM_COMMAND, (UIntPtr)itemId, IntPtr.Zero);
             // Offsets 38, 67 and 68 from 60894 are ids 60932, 60961 and 60962; after one is
             // clicked, child controls of the parent menu with ids above 65535 are removed.
             switch (itemId - 60894)
