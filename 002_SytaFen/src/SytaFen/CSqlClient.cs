@@ -132,7 +132,7 @@ namespace SytaFen
         // Get our wrapped IDbConnection
         try
         {
-          conn = (IDbConnection)(object)REF.GetField(curEdit, "m_connection", ref _connection);
+          conn = (IDbConnection)REF.GetField(curEdit, "m_connection", ref _connection);
         }
         catch { ret |= (byte)DBM_OPTION.SET_CONN_CB; // For debugging SetConnAux
           conn = SetConnAux();
@@ -155,7 +155,7 @@ namespace SytaFen
               {
                 ret |= (byte)DBM_OPTION.CALL_CONNECT;
                 REF.CallMethod(curEdit, "Connect", ref _Connect, null);
-                conn = (IDbConnection)(object)REF.GetField(curEdit, "m_connection", ref _connection);
+                conn = (IDbConnection)REF.GetField(curEdit, "m_connection", ref _connection);
               }
               catch { ret |= (byte)DBM_OPTION.CALL_CONNECT_2; // For debugging SetConnAux
                 conn = SetConnAux();
