@@ -290,8 +290,7 @@ namespace SytaFen
 			}
 			else if (cmdName.EndsWith("GridCopyColumns"))
 			{
-				GridColumns gcol = new GridColumns();
-				IntPtr unk = Marshal.GetIUnknownForObject(gcol);
+				IntPtr unk = Marshal.GetIUnknownForObject(new GridColumns());
 				Utils.SA_DLL.ExecOECommand(unk);
 				Marshal.Release(unk);
 			}
@@ -317,10 +316,9 @@ namespace SytaFen
 				else
 					return;
 
-				GridDataCommand gdc = new GridDataCommand(grid, cmd);
 				// The native call receives the command as COM IUnknown; the local reference is
 				// released after the synchronous call.
-				IntPtr unk = Marshal.GetIUnknownForObject(gdc);
+				IntPtr unk = Marshal.GetIUnknownForObject(new GridDataCommand(grid, cmd));
 				Utils.SA_DLL.ExecOECommand(unk);
 				Marshal.Release(unk);
 			}
