@@ -108,8 +108,8 @@ namespace SytaFen
 				{
 					// When the Express ServiceCache type is absent, Enterprise is assumed unless
 					// GetMenuItems returns ToolStripItem[], which marks Standard.
-					Type StandardClass = Type.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache,Microsoft.SqlServer.Express.VSIntegration");
-					if (StandardClass == null)
+					Type ExpressClass = Type.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache,Microsoft.SqlServer.Express.VSIntegration");
+					if (ExpressClass == null)
 					{
 						OEAssembly = "SytaFen.Ssms2005Ent";
 						Type tp = Type.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IWinformsMenuHandler,SqlWorkbench.Interfaces");
