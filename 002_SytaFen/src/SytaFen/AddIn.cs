@@ -534,9 +534,9 @@ namespace SytaFen
           // the ServiceCache types.
           return dte != null;
         }
-        PropertyInfo field1 = type.GetProperty("ExtensibilityModel");
-        if (field1 != null)
-          SetDTE(field1.GetValue(null, null));
+        PropertyInfo prop = type.GetProperty("ExtensibilityModel");
+        if (prop != null)
+          SetDTE(prop.GetValue(null, null));
         return dte != null;
       }
       catch { return false; }
