@@ -13,7 +13,7 @@ namespace SytaFen
   public class CSqlClient : DbManager
   {
     private int curWnd;
-    private int curWnd2;
+    private int curEditWnd;
     private int connOffs;
     private Control curEdit;
 
@@ -33,7 +33,7 @@ namespace SytaFen
       {
         // Cached hit: the same window maps to the same editor as long as the editor's handle has
         // not changed.
-        if (curWnd == wnd && curEdit != null && ((int)curEdit.Handle) == curWnd2)
+        if (curWnd == wnd && curEdit != null && ((int)curEdit.Handle) == curEditWnd)
           return true;
       }
       catch { }
@@ -49,7 +49,7 @@ namespace SytaFen
           { // SQL-Editor
             curWnd = wnd;
             curEdit = wn;
-            curWnd2 = (int)wn.Handle;
+            curEditWnd = (int)wn.Handle;
             return true;
           }
           wn = wn.Parent;
