@@ -50,16 +50,16 @@ namespace SytaFen
 			if (SSMS_IDE.Documents==null) return;
 			Clear();
 			curRow = 0;
-			foreach (var e1 in SSMS_IDE.Documents.EditorWindows)
+			foreach (var docEditor in SSMS_IDE.Documents.EditorWindows)
 			{
-				object w = e1.Value;
+				object w = docEditor.Value;
 				string wnd = "";
 				// The following code obtains the index of a given document in a tab page
 
-				for (int n = 1; n<=e1.Key.Collection.Count; n++)
+				for (int n = 1; n<=docEditor.Key.Collection.Count; n++)
 				{
 					// Collection items are numbered from 1, so the first document is "1.".
-					if (e1.Key.Collection.Item(n)  == e1.Key)
+					if (docEditor.Key.Collection.Item(n)  == docEditor.Key)
 					{
 						wnd = n.ToString() + ".";
 						break;
@@ -71,9 +71,9 @@ namespace SytaFen
 				{
 					
 					int c = 1;
-					foreach (object c1 in gridCont)
+					foreach (object gridContainer in gridCont)
 					{
-						Control grid = (Control)REF.GetField(c1, "m_grid");
+						Control grid = (Control)REF.GetField(gridContainer, "m_grid");
 
 
 						if (grid != null)
@@ -112,7 +112,7 @@ namespace SytaFen
 								ci.ColumnType = g.ColumnType(n);
 								// Nullable is read from the schema's AllowDBNull column.
 								ci.Nullable = (bool)g.SchemaTable.Rows[n]["AllowDBNull"];
-								ci.Document = e1.Key;
+								ci.Document = docEditor.Key;
 								Add(ci);
 							}
 							c++;
