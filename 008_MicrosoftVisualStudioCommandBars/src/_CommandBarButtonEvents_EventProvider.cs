@@ -50,7 +50,7 @@ namespace Microsoft.VisualStudio.CommandBars
 			// Looks up the connection point for the event interface with this GUID. The list is
 			// created only here, so it exists exactly while a connection point is held.
 			m_ConnectionPointContainer.FindConnectionPoint(ref tmp_guid, out tmp);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tmp;
+			m_ConnectionPoint = tmp;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 

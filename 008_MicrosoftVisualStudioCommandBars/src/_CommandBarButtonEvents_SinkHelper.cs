@@ -8,7 +8,7 @@ namespace Microsoft.VisualStudio.CommandBars
 	/// instance, so each subscription has its own cookie.
 	/// </summary>
 	[System.Runtime.InteropServices.ClassInterfaceAttribute(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.TypeLibTypeAttribute((System.Runtime.InteropServices.TypeLibTypeFlags)16)]
+	[System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
 	public sealed class _CommandBarButtonEvents_SinkHelper: _CommandBarButtonEvents
 	{
 		public _CommandBarButtonEvents_ClickEventHandler m_ClickDelegate;

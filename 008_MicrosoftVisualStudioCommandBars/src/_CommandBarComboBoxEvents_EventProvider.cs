@@ -50,7 +50,7 @@ namespace Microsoft.VisualStudio.CommandBars
 			// Looks up the change-event connection point for this GUID. The list is created at the
 			// same time and later cleared at the same time.
 			m_ConnectionPointContainer.FindConnectionPoint(ref tmp_guid, out tmp);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tmp;
+			m_ConnectionPoint = tmp;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 

@@ -8,7 +8,7 @@ namespace Microsoft.VisualStudio.CommandBars
 	/// delegate, so each keeps its own cookie.
 	/// </summary>
 	[System.Runtime.InteropServices.ClassInterfaceAttribute(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.TypeLibTypeAttribute((System.Runtime.InteropServices.TypeLibTypeFlags)16)]
+	[System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
 	public sealed class _CommandBarComboBoxEvents_SinkHelper: _CommandBarComboBoxEvents
 	{
 		public _CommandBarComboBoxEvents_ChangeEventHandler m_ChangeDelegate;

@@ -50,7 +50,7 @@ namespace Microsoft.VisualStudio.CommandBars
 			// Looks up the update-event connection point for this GUID. The list is created
 			// together with it and cleared together with it.
 			m_ConnectionPointContainer.FindConnectionPoint(ref tmp_guid, out tmp);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tmp;
+			m_ConnectionPoint = tmp;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 

@@ -8,7 +8,7 @@ namespace Microsoft.VisualStudio.CommandBars
 	/// subscribed delegate, each holding its own cookie.
 	/// </summary>
 	[System.Runtime.InteropServices.ClassInterfaceAttribute(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.TypeLibTypeAttribute((System.Runtime.InteropServices.TypeLibTypeFlags)16)]
+	[System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
 	public sealed class _CommandBarsEvents_SinkHelper: _CommandBarsEvents
 	{
 		public _CommandBarsEvents_OnUpdateEventHandler m_OnUpdateDelegate;
