@@ -24,9 +24,9 @@ namespace SytaFen
         {
             try
             {
-                LogErrorWProc isDelegate =
+                LogErrorWProc proc =
                     WIN.LoadProcAddr<LogErrorWProc>("SytaFenPrefs.dll", "LogErrorW");
-                isDelegate(logText, msgBox);
+                proc(logText, msgBox);
             }
             catch { }
         }
@@ -86,9 +86,9 @@ namespace SytaFen
         /// </summary>
         public static void ExecOECommand(IntPtr cmdPtr)
         {
-            ExecOECommandProc isDelegate =
+            ExecOECommandProc proc =
                 WIN.LoadProcAddr<ExecOECommandProc>("SytaFenPrefs.dll", "ExecOECommand");
-            isDelegate(cmdPtr);
+            proc(cmdPtr);
             return;
         }
     }

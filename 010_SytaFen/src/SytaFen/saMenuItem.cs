@@ -486,8 +486,8 @@ namespace SytaFen
           // The connection is read by reflection because the node type is not known here; if the
           // node has no Connection property this yields null and the next line throws into the
           // catch below.
-          object ctr = GetProp(node, "Connection");
-          cmd.ConnString = GetProp(ctr, "ConnectionString").ToString();
+          object connection = GetProp(node, "Connection");
+          cmd.ConnString = GetProp(connection, "ConnectionString").ToString();
           // The command object is handed to the native engine as a COM IUnknown pointer.
           // GetIUnknownForObject adds a reference, which the Release after the call gives back;
           // both must stay paired.
@@ -530,10 +530,10 @@ namespace SytaFen
           // submenus even if a later, broader pattern would also match.
           if (MenuHdls[i].CheckNode(node.Context, currObject))
           {
-            oeMenuItem srvInfo = (oeMenuItem)Activator.CreateInstance(menuItemType);
-            srvInfo.oType = (DbObjectType)i;
-            srvInfo.initNode = node;
-            currObject.AddChild(String.Empty, srvInfo);
+            oeMenuItem menuItem = (oeMenuItem)Activator.CreateInstance(menuItemType);
+            menuItem.oType = (DbObjectType)i;
+            menuItem.initNode = node;
+            currObject.AddChild(String.Empty, menuItem);
             break;
           }
         }
