@@ -49,10 +49,9 @@ namespace SytaFen
                 dllHandle = WIN.LoadLibrary(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + dllName);
             IntPtr addr = WIN.GetProcAddress(dllHandle, procName);
             // The delegate is rebuilt on every call; nothing is cached between calls.
-            Delegate delFxn = Marshal.GetDelegateForFunctionPointer(
+            return Marshal.GetDelegateForFunctionPointer(
                                 addr,
-                                typeof(T));
-            return delFxn as T;
+                                typeof(T)) as T;
         }
     }
 }
