@@ -32,8 +32,7 @@ namespace SytaFen {
       // A zero handle or an unknown name yields a zero pointer here, which
       // GetDelegateForFunctionPointer rejects by throwing.
       IntPtr fPtr = WIN.GetProcAddress(hMod, procName);
-      Delegate fDel = Marshal.GetDelegateForFunctionPointer(fPtr, typeof(T));
-      return fDel as T;
+      return Marshal.GetDelegateForFunctionPointer(fPtr, typeof(T)) as T;
     }
 
   }
