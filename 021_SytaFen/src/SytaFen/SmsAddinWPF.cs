@@ -23,7 +23,7 @@ namespace SytaFen
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
             // Kept static so OnStartupComplete can read the host version after connection.
-            dte = (EnvDTE.DTE)((AddIn)addInInst).DTE;
+            dte = ((AddIn)addInInst).DTE;
             // Loaded after start-up, the add-in gets no OnStartupComplete.
             if (connectMode == ext_ConnectMode.ext_cm_AfterStartup)
                 OnStartupComplete(ref custom);
