@@ -228,12 +228,12 @@ namespace SytaFen
                         {
                             // item.Parent is the submenu's bar, and its Parent is the popup whose
                             // ID identifies that submenu.
-                            int tmpId = GetID((CommandBarControl)item.Parent.Parent);
+                            int subMenuId = GetID((CommandBarControl)item.Parent.Parent);
                             // The same submenu ID exists once under each top-level menu, so every
                             // copy is cleared.
                             // Walked from the end, so a deletion shifts no control still to be read.
                             foreach (CommandBarPopup popup in menus)
-                                if (GetID(popup) == tmpId)
+                                if (GetID(popup) == subMenuId)
                                     for (int i = popup.Controls.Count; i >= 1; i--)
                                     {
                                         if (GetID(popup.Controls[i]) > 0xFFFF) // delete history items

@@ -14,16 +14,16 @@ namespace SytaFen.Utils
                 // The "Connect" context shows a message box with only the exception message; other
                 // contexts log the full exception silently.
                 int mb = ctx == "Connect" ? 1 : 0;
-                string tmp = "Context: " + ctx + "\n";
+                string logText = "Context: " + ctx + "\n";
                 if (e != null)
                     if (mb == 0)
-                        tmp += e.ToString();
+                        logText += e.ToString();
                     else
-                        tmp += "Message: " + e.Message;
+                        logText += "Message: " + e.Message;
                 else
-                    tmp += "Message: " + msg;
+                    logText += "Message: " + msg;
                 // Logging failures are swallowed so error reporting never throws into the host.
-                UTL.LogErrorW(tmp, mb);
+                UTL.LogErrorW(logText, mb);
             }
             catch
             {
