@@ -134,33 +134,33 @@ namespace SytaFen
                 CommandBarControls menuItems = menu.Controls;
                 var cnt = menuItems.Count;
 
-                CommandBarButton popup = null;
+                CommandBarButton btn = null;
                 if (prevPos > 0 && prevPos <= cnt)
                 {
                     if (GetID(menuItems[prevPos]) == itemId)
-                        popup = (CommandBarButton)menuItems[prevPos];
+                        btn = (CommandBarButton)menuItems[prevPos];
                     else if (prevPos < cnt)
                     {
                         prevPos++;
                         if (GetID(menuItems[prevPos]) == itemId)
-                            popup = (CommandBarButton)menuItems[prevPos];
+                            btn = (CommandBarButton)menuItems[prevPos];
                     }
                 }
-                if (popup == null)
+                if (btn == null)
                 {
                     prevPos = 0;
                     foreach (CommandBarControl itm in menu.Controls)
                     {
                         if (GetID(itm) == itemId)
                         {
-                            popup = (CommandBarButton)itm;
+                            btn = (CommandBarButton)itm;
                             prevPos = itm.Index;
                             break;
                         }
                     }
                 }
 
-                if (popup == null)
+                if (btn == null)
                 {
                     // A new item goes at the end of the popup. For top-level popups (ID 0) it goes
                     // menuOffs places earlier, so it stays above the Options and About items that
@@ -175,15 +175,15 @@ namespace SytaFen
                     // holds more than one control.
                     if (GetID(menu) == 8 && cnt > 1)
                         cnt--;
-                    popup = (CommandBarButton)menuItems.Add(MsoControlType.msoControlButton, 1, "", cnt, true);
-                    popup.Style = MsoButtonStyle.msoButtonIconAndCaption;
+                    btn = (CommandBarButton)menuItems.Add(MsoControlType.msoControlButton, 1, "", cnt, true);
+                    btn.Style = MsoButtonStyle.msoButtonIconAndCaption;
                     if (hBmp != IntPtr.Zero)
-                        SetMenuIcon(popup, Image.FromHbitmap(hBmp));
-                    SetID(popup, itemId);
-                    popup.BeginGroup = isSepar;
+                        SetMenuIcon(btn, Image.FromHbitmap(hBmp));
+                    SetID(btn, itemId);
+                    btn.BeginGroup = isSepar;
                     if (btnClick == null)
                         btnClick = new _CommandBarButtonEvents_ClickEventHandler(MenuItemClick);
-                    popup.Click += btnClick;
+                    btn.Click += btnClick;
 
                     // After item 60901 is added to a top-level popup, its last control starts a
                     // group.
@@ -195,7 +195,7 @@ namespace SytaFen
                     // Existing items keep their icon, except 60899 and 60900, whose bitmap is
                     // applied again on every update.
                     if (itemId == 60899 || itemId == 60900)
-                        SetMenuIcon(popup, Image.FromHbitmap(hBmp));
+                        SetMenuIcon(btn, Image.FromHbitmap(hBmp));
                 }
 
                 // Text after a tab becomes the shortcut text. For example, "Find\tCtrl+F" gives
@@ -203,20 +203,20 @@ namespace SytaFen
                 var colpos = itemName.IndexOf('\t');
                 if (colpos < 0)
                 {
-                    popup.Caption = itemName;
+                    btn.Caption = itemName;
                 }
                 else
                 {
-                    popup.Caption = itemName.Substring(0, colpos);
-                    popup.ShortcutText = itemName.Substring(colpos + 1);
+                    btn.Caption = itemName.Substring(0, colpos);
+                    btn.ShortcutText = itemName.Substring(colpos + 1);
                 }
-                popup.Enabled = (itemState & 3) == 0;
+                btn.Enabled = (itemState & 3) == 0;
                 // State bit 8 shows the check image. Otherwise the picture is cleared, unless a
                 // bitmap was passed.
                 if ((itemState & 8) != 0)
-                    popup.Picture = checkImg;
+                    btn.Picture = checkImg;
                 else if (hBmp == IntPtr.Zero)
-                    popup.Picture = null;
+                    btn.Picture = null;
             }
             catch
             {
@@ -231,48 +231,48 @@ namespace SytaFen
                 CommandBarControls menuItems = menu.Controls;
                 var cnt = menuItems.Count;
 
-                CommandBarButton popup = null;
+                CommandBarButton btn = null;
                 if (prevPos > 0 && prevPos <= cnt)
                 {
                     if (GetID(menuItems[prevPos]) == itemId)
-                        popup = (CommandBarButton)menuItems[prevPos];
+                        btn = (CommandBarButton)menuItems[prevPos];
                     else if (prevPos < cnt)
                     {
                         prevPos++;
                         if (GetID(menuItems[prevPos]) == itemId)
-                            popup = (CommandBarButton)menuItems[prevPos];
+                            btn = (CommandBarButton)menuItems[prevPos];
                     }
                 }
-                if (popup == null)
+                if (btn == null)
                 {
                     prevPos = 0;
                     foreach (CommandBarControl itm in menu.Controls)
                     {
                         if (CSmsAddin17.GetID(itm) == itemId)
                         {
-                            popup = (CommandBarButton)itm;
+                            btn = (CommandBarButton)itm;
                             prevPos = itm.Index;
                             break;
                         }
                     }
                 }
 
-                if (popup == null)
+                if (btn == null)
                 {
                     cnt++;
-                    popup = (CommandBarButton)menuItems.Add(MsoControlType.msoControlButton, 1, "", cnt, true);
-                    popup.Caption = itemName;
-                    popup.Style = MsoButtonStyle.msoButtonIcon;
+                    btn = (CommandBarButton)menuItems.Add(MsoControlType.msoControlButton, 1, "", cnt, true);
+                    btn.Caption = itemName;
+                    btn.Style = MsoButtonStyle.msoButtonIcon;
                     if (hBmp != IntPtr.Zero)
-                        SetMenuIcon(popup, Image.FromHbitmap(hBmp));
-                    SetID(popup, itemId);
-                    popup.BeginGroup = isSepar;
-                    popup.Click += btnClick;
+                        SetMenuIcon(btn, Image.FromHbitmap(hBmp));
+                    SetID(btn, itemId);
+                    btn.BeginGroup = isSepar;
+                    btn.Click += btnClick;
                 }
                 else if (hBmp != IntPtr.Zero)
                 {
                     if (itemId == 60899 || itemId == 60900)
-                        SetMenuIcon(popup, Image.FromHbitmap(hBmp));
+                        SetMenuIcon(btn, Image.FromHbitmap(hBmp));
                 }
             }
             catch
