@@ -614,44 +614,44 @@ namespace SytaFen
                 dynamic workbook = excel.WorkBooks.Add(-4167);
                 dynamic ws = workbook.Sheets.Add();
                 try {
-                    int n, r = ga.SchemaTable.Rows.Count;
-                    long c = ga.RowCount;
-                    // Row 0 holds the header and rows 1..c hold the data, so the sheet spans c + 1
-                    // rows and r columns. All values are written in one Range assignment.
-                    object[,] values = new object[c + 1, r];
+                    int n, cols = ga.SchemaTable.Rows.Count;
+                    long rows = ga.RowCount;
+                    // Row 0 holds the header and rows 1..rows hold the data, so the sheet spans rows + 1
+                    // rows and cols columns. All values are written in one Range assignment.
+                    object[,] values = new object[rows + 1, cols];
 
                     for (int j = 0; j < ga.SchemaTable.Rows.Count; j++)
                     {
                         // Date columns are set to text format before the values are written, so
                         // Excel keeps the grid's strings as they are instead of converting them.
                         if (ga.ColumnType(j).Contains("date"))
-                            ws.Range[ws.cells[2, j + 1], ws.cells[c + 1, j + 1]].Numberformat = "@";
+                            ws.Range[ws.cells[2, j + 1], ws.cells[rows + 1, j + 1]].Numberformat = "@";
                     }
 
-                    for (n = 0; n < r; n++)
+                    for (n = 0; n < cols; n++)
                     {
                         values[0, n] = NameToTitle(ga.ColumnName(n));
                     }
-                    for (long m = 0; m < c; m++)
+                    for (long m = 0; m < rows; m++)
                     {
-                        for (n = 0; n < r; n++)
+                        for (n = 0; n < cols; n++)
                         {
                             values[m + 1, n] = ga.GetCellDataAsString(m, n + 1);
                         }
                     }
 
-                    ws.Range[ws.Cells[1, 1], ws.Cells[c + 1, r]].Value = values;
+                    ws.Range[ws.Cells[1, 1], ws.Cells[rows + 1, cols]].Value = values;
 
-                    dynamic ri = ws.Range[ws.cells[1, 1], ws.cells[1, r]];
+                    dynamic ri = ws.Range[ws.cells[1, 1], ws.cells[1, cols]];
                     ri.Font.Bold = true;
                     ri.Interior.ColorIndex = 37;
                     ri.Interior.Pattern = 1;
-                    ws.Range[ws.cells[1, 1], ws.cells[c + 1, r]].AutoFormat();
+                    ws.Range[ws.cells[1, 1], ws.cells[rows + 1, cols]].AutoFormat();
                     // The borders, frozen header, filter and row shading are applied only when
                     // there is at least one data row.
-                    if (c > 0)
+                    if (rows > 0)
                     {
-                        ri = ws.Range[ws.cells[1, 1], ws.cells[c + 1, r]];
+                        ri = ws.Range[ws.cells[1, 1], ws.cells[rows + 1, cols]];
                         // Each of the border indices 7 through 12 of the whole range gets the same
                         // line style, weight and colour.
                         for (var z = 7; z <= 12; z++)
@@ -671,11 +671,11 @@ namespace SytaFen
                         // The scratch cell one row below the data turns the formula into its
                         // locale form via FormulaLocal. FormatConditions.Add takes that form. The
                         // cell is then cleared.
-                        ri = ws.Range[ws.cells[c + 2, 1], ws.cells[c + 2, 1]];
+                        ri = ws.Range[ws.cells[rows + 2, 1], ws.cells[rows + 2, 1]];
                         ri.Formula = "=MOD(ROW(),2)=0";
                         var formula = ri.FormulaLocal();
                         ri.ClearContents();
-                        ri = ws.Range[ws.cells[2, 1], ws.cells[c + 1, r]];
+                        ri = ws.Range[ws.cells[2, 1], ws.cells[rows + 1, cols]];
                         ri.Select();
                         // The condition shades every even sheet row of the data range.
                         var interior = ws.Application.Selection.FormatConditions.Add(2, null, formula, null).Interior;
