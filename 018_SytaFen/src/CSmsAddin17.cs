@@ -488,7 +488,7 @@ namespace SytaFen
                 }
                 // A zero item ID adds nothing; it only marks the next created control to start a
                 // group.
-                isSepar = ((int)itemId == 0);
+                isSepar = (itemId == 0);
             }
             catch
             {

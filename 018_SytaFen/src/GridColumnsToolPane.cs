@@ -28,7 +28,7 @@ namespace SytaFen
         {
             get
             {
-                return (IWin32Window)Control;
+                return Control;
             }
         }
     }

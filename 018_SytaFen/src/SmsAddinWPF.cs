@@ -21,7 +21,7 @@ namespace SytaFen
 
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
-            dte = (DTE)((EnvDTE.AddIn)addInInst).DTE;
+            dte = ((EnvDTE.AddIn)addInInst).DTE;
             // Loaded after start-up, the add-in gets no OnStartupComplete.
             if (connectMode == ext_ConnectMode.ext_cm_AfterStartup)
                 OnStartupComplete(ref custom);

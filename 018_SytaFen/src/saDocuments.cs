@@ -44,11 +44,11 @@ namespace SytaFen
                 _solnEvents = dte.Events.SolutionEvents;
                 _solnEvents.QueryCloseSolution += new _dispSolutionEvents_QueryCloseSolutionEventHandler(_solnEvents_QueryCloseSolution);
 
-                _docEvents = (DocumentEvents)dte.Events.get_DocumentEvents(null);
+                _docEvents = dte.Events.get_DocumentEvents(null);
                 _docEvents.DocumentSaved += new _dispDocumentEvents_DocumentSavedEventHandler(_docEvents_DocumentSaved);
 
                 _dteEvents = dte.Events.DTEEvents;
-                ((EnvDTE._dispDTEEvents_Event)_dteEvents).OnBeginShutdown += new _dispDTEEvents_OnBeginShutdownEventHandler(DTEEvents_OnBeginShutdown);
+                _dteEvents.OnBeginShutdown += new _dispDTEEvents_OnBeginShutdownEventHandler(DTEEvents_OnBeginShutdown);
 
                 _winEvents = dte.Events.get_WindowEvents(null);
                 _winEvents.WindowActivated += new _dispWindowEvents_WindowActivatedEventHandler(WindowEvents_WindowActivated);
