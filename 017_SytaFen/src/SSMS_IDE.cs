@@ -268,12 +268,12 @@ namespace SytaFen
             if (sqlScriptEditorControl == null)
                 return null;
 
-            object oScriptEditor = REF.GetField(sqlScriptEditorControl, "m_sqlResultsControl", ref _m_sqlResultsControl);
+            object oResultsControl = REF.GetField(sqlScriptEditorControl, "m_sqlResultsControl", ref _m_sqlResultsControl);
 
-            if (oScriptEditor == null)
+            if (oResultsControl == null)
                 return null;
 
-            Control ctlResultsPage = (Control)REF.GetField(oScriptEditor, "m_gridResultsPage", ref _m_gridResultsPage);
+            Control ctlResultsPage = (Control)REF.GetField(oResultsControl, "m_gridResultsPage", ref _m_gridResultsPage);
 
             if (ctlResultsPage == null)
                 return null;
