@@ -220,8 +220,7 @@ namespace SytaFen
 				// After commands 38, 67 and 68 (counted from 60894), any item with an ID above
 				// 65535 is deleted from the sibling popups of the same menu ID.
 				if (valCmd == 38 || (valCmd >= 67 && valCmd <= 68)) {
-					CommandBarControl ctl = (CommandBarControl)item.Parent.Parent;
-					int j = GetID(ctl);
+					int j = GetID((CommandBarControl)item.Parent.Parent);
 					foreach (CommandBarPopup i in menus) {
 						if (GetID(i) == j) {
 							// Walked from the end, so a deletion shifts no control still to be read.
@@ -248,7 +247,7 @@ namespace SytaFen
 				// Searches from the end so that, when several bars share a name, the one added
 				// last is returned.
 				for (int i = bars.Count; i >= 1; i--) {
-					if (bars[i].Name == (string)menuName) {
+					if (bars[i].Name == menuName) {
 							return bars[i];
 					}
 				}

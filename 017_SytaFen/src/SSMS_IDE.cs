@@ -115,8 +115,7 @@ namespace SytaFen
                 }
                 else if (vh >= 2015)
                 {
-                    System.Diagnostics.Process proc = System.Diagnostics.Process.GetCurrentProcess();
-                    System.Diagnostics.FileVersionInfo fvi = proc.MainModule.FileVersionInfo;
+                    System.Diagnostics.FileVersionInfo fvi = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo;
 
                     // Old preview builds are detected from the host executable's file version. For
                     // those, vString stays null and no add-in is loaded.
@@ -393,7 +392,7 @@ namespace SytaFen
             {
                 // The dialog shows itself from its constructor and stays alive through its open
                 // form, so no reference is kept.
-                FindInGridDlg fm = new FindInGridDlg(grid);
+                new FindInGridDlg(grid);
             }
             else
             {
