@@ -50,7 +50,7 @@ namespace SytaFen
 			this.timerRefresh = new System.Windows.Forms.Timer(this.components);
 			this.gridColumnsBindingSource = new System.Windows.Forms.BindingSource(this.components);
 			this.DocumentName = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.columnIndexDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.gridIndexDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.Column = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.columnNameDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.columnTypeDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -170,7 +170,7 @@ namespace SytaFen
 			this.columnsGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
 			this.columnsGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.DocumentName,
-            this.columnIndexDataGridViewTextBoxColumn,
+            this.gridIndexDataGridViewTextBoxColumn,
             this.Column,
             this.columnNameDataGridViewTextBoxColumn,
             this.columnTypeDataGridViewTextBoxColumn,
@@ -242,15 +242,15 @@ namespace SytaFen
 			this.DocumentName.ReadOnly = true;
 			this.DocumentName.Width = 81;
 			// 
-			// columnIndexDataGridViewTextBoxColumn
+			// gridIndexDataGridViewTextBoxColumn
 			// 
-			this.columnIndexDataGridViewTextBoxColumn.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
-			this.columnIndexDataGridViewTextBoxColumn.DataPropertyName = "GridIndex";
-			this.columnIndexDataGridViewTextBoxColumn.HeaderText = "Grid #";
-			this.columnIndexDataGridViewTextBoxColumn.Name = "columnIndexDataGridViewTextBoxColumn";
-			this.columnIndexDataGridViewTextBoxColumn.ReadOnly = true;
-			this.columnIndexDataGridViewTextBoxColumn.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Programmatic;
-			this.columnIndexDataGridViewTextBoxColumn.Width = 70;
+			this.gridIndexDataGridViewTextBoxColumn.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
+			this.gridIndexDataGridViewTextBoxColumn.DataPropertyName = "GridIndex";
+			this.gridIndexDataGridViewTextBoxColumn.HeaderText = "Grid #";
+			this.gridIndexDataGridViewTextBoxColumn.Name = "gridIndexDataGridViewTextBoxColumn";
+			this.gridIndexDataGridViewTextBoxColumn.ReadOnly = true;
+			this.gridIndexDataGridViewTextBoxColumn.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Programmatic;
+			this.gridIndexDataGridViewTextBoxColumn.Width = 70;
 			// 
 			// Column
 			// 
@@ -336,7 +336,7 @@ namespace SytaFen
 		private DataGridViewTextBoxColumn dataGridViewTextBoxColumn1;
 		private Timer timerRefresh;
 		private DataGridViewTextBoxColumn DocumentName;
-		private DataGridViewTextBoxColumn columnIndexDataGridViewTextBoxColumn;
+		private DataGridViewTextBoxColumn gridIndexDataGridViewTextBoxColumn;
 		private DataGridViewTextBoxColumn Column;
 		private DataGridViewTextBoxColumn columnNameDataGridViewTextBoxColumn;
 		private DataGridViewTextBoxColumn columnTypeDataGridViewTextBoxColumn;
