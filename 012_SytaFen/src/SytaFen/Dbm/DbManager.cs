@@ -997,7 +997,7 @@ namespace SytaFen.Dbm
             catch (Exception e)
                 {
                 if (ignoreBrokenConn && conn.State != ConnectionState.Open)
-                    return 2;
+                    return (byte) DBM_WARNINGS.RESULT_BROKEN;
 
                 // For an intercepted connection, errors about an open reader or MARS mean the host
                 // is using the connection, so 0 is returned quietly.
@@ -1181,7 +1181,7 @@ namespace SytaFen.Dbm
 			{
 			return (tn.Length >= 4 && tn.Substring(0,4).ToLower().Equals("date")) ||
 				   (tn.ToLower().Equals("timestamp") && _dbType != ConnTypes.SQLSERVER &&
-				    	 _dbType != 4 && _dbType != 5) ||
+				    	 _dbType != ConnTypes.SYBASE_ASE && _dbType != ConnTypes.SYBASE_ASA) ||
 				   tn.ToLower().Equals("time") ||
 				   tn.ToLower().Equals("smalldatetime");
 			}
@@ -1552,7 +1552,7 @@ namespace SytaFen.Dbm
                 if (dataType == "SQL_VARIANT")
                     rt = RawStrorage.rsWCHAR;
                 else
-                if (((_dbType == 2 || _dbType == 7 || _dbType == 8) &&
+                if (((_dbType == ConnTypes.MYSQL || _dbType == ConnTypes.POSTGRESQL || _dbType == ConnTypes.REDSHIFT) &&
                      dataType == "BIT"))
                     rt = RawStrorage.rsBITSTR;
                 else
@@ -1594,7 +1594,7 @@ namespace SytaFen.Dbm
                 if (dataType.StartsWith("GRAPHIC") || dataType.StartsWith("XML") ||
                     dataType.StartsWith("NVARCHAR") || dataType.StartsWith("NCLOB") || dataType.StartsWith("NTEXT") ||
                     dataType.StartsWith("NATIONAL") || dataType.StartsWith("NCHAR") ||
-                    _dbType == 7 || _dbType == 8)  rt = RawStrorage.rsWCHAR;
+                    _dbType == ConnTypes.POSTGRESQL || _dbType == ConnTypes.REDSHIFT)  rt = RawStrorage.rsWCHAR;
                 else
                     rt = RawStrorage.rsCHAR;
 
@@ -1609,7 +1609,7 @@ namespace SytaFen.Dbm
                 // A type name that already carries its size or precision (Npgsql) is kept as is,
                 // and so is one whose size or precision is unknown (-1 and 0 from Npgsql).
                 if (colSize > 0 && !dataType.EndsWith(")") && (dataType.Contains("CHAR") || dataType.Contains("BINARY") ||(dataType.Equals("BIT") &&
-                	(_dbType == 7 || _dbType == 8 || _dbType == 2))))
+                	(_dbType == ConnTypes.POSTGRESQL || _dbType == ConnTypes.REDSHIFT || _dbType == ConnTypes.MYSQL))))
                     {
                     bool isLong = idxLong != -1 && row[idxLong] is bool ? (bool) row[idxLong]: false;
                     if (isLong) dataType += "(MAX)";
