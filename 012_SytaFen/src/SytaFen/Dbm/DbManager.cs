@@ -295,15 +295,13 @@ namespace SytaFen.Dbm
 
                                 gen.Emit(OpCodes.Ldarg_0);
                                 gen.Emit(OpCodes.Ldarg_2);
-                                MethodInfo act = GetType().GetMethod("pgNotice");
-                                gen.Emit(OpCodes.Call, act);
+                                gen.Emit(OpCodes.Call, GetType().GetMethod("pgNotice"));
                                 gen.Emit(OpCodes.Ret);
 
                                 EventInfo ev = t.GetEvent("Notice");
                                 Delegate iv = method.CreateDelegate(ev.EventHandlerType, this);
                                 MethodInfo addOnDelegateMethod = ev.GetAddMethod();
-                                object[] parametersArray = new object[] {iv};
-                                addOnDelegateMethod.Invoke(conn, parametersArray);
+                                addOnDelegateMethod.Invoke(conn, new object[] {iv});
                                 }
                             catch {}
                             }
@@ -1115,7 +1113,7 @@ namespace SytaFen.Dbm
                     if (fc < defCnt) defCnt = fc;
                     // Example: defBuf at 0x2000 with a 64-byte row puts the third row (i = 2) at
                     // 0x2080.
-                    long offset = (long)(IntPtr) defBuf + i * defRowSize;
+                    long offset = (long) defBuf + i * defRowSize;
                     for (int j = 0; j < defCnt; j++)
                         {
                         // NULL values leave the target buffer unchanged; nothing is written for

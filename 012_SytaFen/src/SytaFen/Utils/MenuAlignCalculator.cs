@@ -48,7 +48,7 @@ namespace SytaFen.Utils
       else
         dTextLen -= TextRenderer.MeasureText(graphics, MenuText, MenuFont).Width;
       // A zero space width would make this divide by zero.
-      nResult = (int)Math.Round((double)dTextLen / nTabWidth);
+      nResult = (int)Math.Round(dTextLen / nTabWidth);
 
       if (nResult < 1)
         nResult = 1;
