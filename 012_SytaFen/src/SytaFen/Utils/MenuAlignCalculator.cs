@@ -27,7 +27,7 @@ namespace SytaFen.Utils
 
       System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(new System.IntPtr(0));
 
-      int nTabWidth, nResult;
+      int nSpaceWidth, nResult;
       double dTextLen;
       Font MenuFont = new Font(FontName, FontSize);
 
@@ -37,7 +37,7 @@ namespace SytaFen.Utils
 
       // Measures one space as the width of two minus one, removing the padding TextRenderer adds
       // to every measurement.
-      nTabWidth = TextRenderer.MeasureText(graphics, "  ", MenuFont).Width - 
+      nSpaceWidth = TextRenderer.MeasureText(graphics, "  ", MenuFont).Width - 
                           TextRenderer.MeasureText(graphics, " ", MenuFont).Width;
 
       // Spaces needed, rounded; e.g. width 200, left text 80, space 4 gives 30. At least one space
@@ -48,7 +48,7 @@ namespace SytaFen.Utils
       else
         dTextLen -= TextRenderer.MeasureText(graphics, MenuText, MenuFont).Width;
       // A zero space width would make this divide by zero.
-      nResult = (int)Math.Round(dTextLen / nTabWidth);
+      nResult = (int)Math.Round(dTextLen / nSpaceWidth);
 
       if (nResult < 1)
         nResult = 1;
