@@ -7,7 +7,7 @@ namespace SytaFen.Utils {
     public class MenuAlignCalculator {
 
         /// <summary>
-        /// Widens the tab into spaces so the text after it lines up at MenuWidth pixels. tab2 is
+        /// Widens the tab into spaces so the text after it lines up at MenuWidth pixels. spaceWidth is
         /// the width one space adds. For example, 100 px left with 4 px per space gives 25 spaces;
         /// at least one is always inserted.
         /// </summary>
@@ -21,29 +21,29 @@ namespace SytaFen.Utils {
             Graphics grfx = Graphics.FromHwnd(new IntPtr(0));
             Font TheFont = new System.Drawing.Font(FontName, FontSize);
 
-            string txt1 = MenuText.Substring(0, tabsplitter);
-            string txt2 = MenuText.Substring(tabsplitter + 1);
+            string leftText = MenuText.Substring(0, tabsplitter);
+            string rightText = MenuText.Substring(tabsplitter + 1);
 
             MenuText = MenuText.Replace('\t', ' ');
 
-            int tab2 = TextRenderer.MeasureText(grfx, "  ", TheFont).Width - TextRenderer.MeasureText(grfx, " ", TheFont).Width;
+            int spaceWidth = TextRenderer.MeasureText(grfx, "  ", TheFont).Width - TextRenderer.MeasureText(grfx, " ", TheFont).Width;
 
             double sofar = MenuWidth;
 
             if (AlignRight) {
                 sofar -= TextRenderer.MeasureText(grfx, MenuText, TheFont).Width;
             } else {
-                sofar -= TextRenderer.MeasureText(grfx, txt1, TheFont).Width;
+                sofar -= TextRenderer.MeasureText(grfx, leftText, TheFont).Width;
             }
 
-            int add = (int)Math.Round(sofar / tab2);
+            int add = (int)Math.Round(sofar / spaceWidth);
 
             if (add < 1) add = 1;
 
             TheFont.Dispose();
             grfx.Dispose();
 
-            return txt1 + (new string(' ', add)) + txt2;
+            return leftText + (new string(' ', add)) + rightText;
         }
     }
 }
