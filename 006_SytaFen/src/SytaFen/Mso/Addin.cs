@@ -20,7 +20,7 @@ namespace SytaFen.Mso
         /// <summary>
         /// Static so the host object and add-in flag survive across instances; AddMenus reads both.
         /// </summary>
-        private static object dte;
+        private static object app;
         private static bool isAddin;
         private ArrayList menus;
         private ArrayList btns;
@@ -69,11 +69,11 @@ namespace SytaFen.Mso
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
             // Only a startup connection initialises the hook and stores the host; other connect
-            // modes leave dte null, so AddMenus then returns false.
+            // modes leave app null, so AddMenus then returns false.
             if (connectMode == ext_ConnectMode.ext_cm_Startup) try
             {
                 isAddin = true;
-                dte = application;
+                app = application;
 			
                 CbtHookInit();
             }
@@ -223,7 +223,7 @@ namespace SytaFen.Mso
         private bool GetApp(bool showErr)
         {
             //Проверяем неопределенное состояние при повторном подключении
-            try {return dte != null;} catch {return false;}
+            try {return app != null;} catch {return false;}
         }
 
         private Microsoft.Office.Core.CommandBar GetBar(Microsoft.Office.Core.CommandBars bars, string menuName)
@@ -240,9 +240,9 @@ namespace SytaFen.Mso
                 if (menus != null) return true;
                 if (!GetApp(showErr)) return false;
 
-                // Late-bound property read, because dte is held only as object.
+                // Late-bound property read, because app is held only as object.
                 Microsoft.Office.Core.CommandBars bars = (Microsoft.Office.Core.CommandBars)
-                    dte.GetType().InvokeMember("CommandBars", BindingFlags.GetProperty, null, dte, null);
+                    app.GetType().InvokeMember("CommandBars", BindingFlags.GetProperty, null, app, null);
                 if (bars == null) return false;
 
                 AddMenu(GetBar(bars, "Menu Bar"), "SQL Assistant", 0, 0, 8, false);
