@@ -30,10 +30,9 @@ namespace SytaFen.Utils
             string MenuShortcut = MenuText.Substring(SeparatorPos + 1);
 
             MenuText = MenuText.Replace('\t', ' ');
-            Size SpaceSize = TextRenderer.MeasureText(gfx, "  ", font);
             // Width of one space, taken as the difference between two spaces and one to cancel the
             // padding TextRenderer adds.
-            int MinimumWhitespaceWidth = SpaceSize.Width - TextRenderer.MeasureText(gfx, " ", font).Width;
+            int MinimumWhitespaceWidth = TextRenderer.MeasureText(gfx, "  ", font).Width - TextRenderer.MeasureText(gfx, " ", font).Width;
             double WhitespaceWidth = MenuWidth;
             if (AlignRight)
             {
