@@ -415,7 +415,7 @@ namespace SytaFen
 				if (cnt < 0) break;
 
 				//Express change
-				ITextSnapshotLine line = this._view.TextBuffer.CurrentSnapshot.Lines.ElementAt((int)err_line);
+				ITextSnapshotLine line = this._view.TextBuffer.CurrentSnapshot.Lines.ElementAt(err_line);
 				// Throws if the line is not currently formatted (off-screen). Nothing catches it
 				// here.
 				IWpfTextViewLine v_line = _view.GetTextViewLineContainingBufferPosition(line.Start);
@@ -487,8 +487,7 @@ namespace SytaFen
 			var matrix = VisualTreeHelper.GetTransform(root);
 			if (matrix != null)
 			{
-				Matrix trans = matrix.Value;
-				totalTransform = Matrix.Multiply(totalTransform, trans);
+				totalTransform = Matrix.Multiply(totalTransform, matrix.Value);
 			}
 			totalTransform.Translate(offset.X, offset.Y);
 			System.Windows.Point finalPointTransform = totalTransform.Transform(pointRelativeToRootVisual);
