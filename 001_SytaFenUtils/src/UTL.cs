@@ -12,11 +12,11 @@ namespace SytaFen.Utils {
 			try {
 				// Only the "Connect" context passes 1 as msgBox, so other contexts are logged
 				// without the dialog.
-				int fb = (ctx == "Connect") ? 1 : 0;
+				int msgBox = (ctx == "Connect") ? 1 : 0;
 				if (e != null) {
-					LogErrorW("Message: " + e.Message + "\nContext: " + ctx + ((msg != "") ? "\n\n" + msg : ""), fb);
+					LogErrorW("Message: " + e.Message + "\nContext: " + ctx + ((msg != "") ? "\n\n" + msg : ""), msgBox);
 				} else {
-					LogErrorW("Message: " + msg + "\nContext: " + ctx, fb);
+					LogErrorW("Message: " + msg + "\nContext: " + ctx, msgBox);
 				}
 			} catch {}
 		}
