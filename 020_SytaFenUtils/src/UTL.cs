@@ -15,19 +15,19 @@ namespace SytaFen.Utils
                 // Only the exact, case-sensitive context "Connect" selects mode 1, which sends
                 // just the exception message; every other context sends the full e.ToString() with
                 // stack trace.
-                int m = (ctx == "Connect") ? 1 : 0;
+                int msgBox = (ctx == "Connect") ? 1 : 0;
 
                 string logText = "Context: " + ctx + "\n";
                 if (null != e)
                 {
-                    if (0 == m)
+                    if (0 == msgBox)
                         logText += e.ToString();
                     else logText += "Message: " + e.Message;
                 }
                 else logText += "Message: " + msg;
                 // Any failure here, such as a missing DLL or entry point, is swallowed by the
                 // empty catch.
-                LogErrorW(logText, m);
+                LogErrorW(logText, msgBox);
             }
             catch
             {
