@@ -56,15 +56,15 @@ namespace saDDL
             char c      = '*';
             // Arguments are read as option/value pairs: a switch sets c, and the next argument is
             // stored under it. A value with no preceding switch is skipped.
-            foreach (string a in args)
+            foreach (string arg in args)
             {
                 if (c == '*')
                 {
                     // A switch must start with '-' or '/' and have at least one letter after it;
                     // only its second character counts, so "-server" acts as "-s".
-                    if (a.Length > 1 && (a[0] == '-' || a[0] == '/'))
+                    if (arg.Length > 1 && (arg[0] == '-' || arg[0] == '/'))
                     {
-                        c = a[1];    
+                        c = arg[1];    
                         if (c == 'h' || c == '?')
                         {
                             Help();
@@ -83,14 +83,14 @@ namespace saDDL
                 switch(c)
                 {
                     //server name
-                    case 'c': serverName = a; break;
-                    case 'u': userName = a; break;
-                    case 'p': userPassword = a; break;   
-                    case 'd': databaseName = a; break;
-                    case 's': schemaName = a; break;
-                    case 't': objectType = a; break;
-                    case 'o': objectName = a; break;
-                    case 'm': logState = a; break;
+                    case 'c': serverName = arg; break;
+                    case 'u': userName = arg; break;
+                    case 'p': userPassword = arg; break;   
+                    case 'd': databaseName = arg; break;
+                    case 's': schemaName = arg; break;
+                    case 't': objectType = arg; break;
+                    case 'o': objectName = arg; break;
+                    case 'm': logState = arg; break;
                     // n, q and r take a value that is consumed and then ignored, so it is not read
                     // as a switch.
                     case 'n': break;
@@ -206,23 +206,22 @@ namespace saDDL
                 throw new Exception("Server name is not specified");
             }
 
-            var l = new SytaFen.DDLLoader();
+            var loader = new SytaFen.DDLLoader();
 
             LogTrace("Load assemblies", "...");
 
             // A return value of zero means neither assembly location gave a server object.
-            if (l.SetConnection(serverName, userName, userPassword) != 0)
+            if (loader.SetConnection(serverName, userName, userPassword) != 0)
             { 
                 LogTrace("Get DDL", "...");
 
-                String r = l.GetDDL(databaseName, schemaName, objectType, objectName);
                 // Don't Add "\r\n" at the end, Otherwise ISQL during batch execute
                 // will append  "\r\n" after ISQL prompt.
-                Console.Write(r);
+                Console.Write(loader.GetDDL(databaseName, schemaName, objectType, objectName));
             }
 
             // Holds the assembly paths tried and any exceptions, not only failures.
-            String s = l.LastError();
+            String s = loader.LastError();
             if (s != "")
             {
                 Console.Error.Write(s);
