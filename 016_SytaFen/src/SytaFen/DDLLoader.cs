@@ -132,9 +132,9 @@ namespace SytaFen
                         }
                         sLastError += "\n" + pathCI;
 
-                        System.Reflection.Assembly assemblyI2 = Assembly.LoadFrom(pathCI);
+                        System.Reflection.Assembly assemblyCI = Assembly.LoadFrom(pathCI);
                         ServerConnection_Type
-                            = assemblyI2.GetType("Microsoft.SqlServer.Management.Common.ServerConnection");
+                            = assemblyCI.GetType("Microsoft.SqlServer.Management.Common.ServerConnection");
                         if (ServerConnection_Type == null)
                         {
                             throw new Exception(
@@ -392,8 +392,6 @@ namespace SytaFen
                 throw new ArgumentNullException("name");
             }
 
-            string result = name;
-
             AssemblyInfo pAssemblyInfo = new AssemblyInfo();
             pAssemblyInfo.cchBuf = 1024;
             pAssemblyInfo.currentAssemblyPath
@@ -403,7 +401,7 @@ namespace SytaFen
             int hr = CreateAssemblyCache(out ac, 0);
             if (hr >= 0)
             {
-                hr = ac.QueryAssemblyInfo(0, result, ref pAssemblyInfo);
+                hr = ac.QueryAssemblyInfo(0, name, ref pAssemblyInfo);
                 if (hr < 0)
                 {
                     return null;
