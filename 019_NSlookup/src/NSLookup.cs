@@ -27,12 +27,12 @@ namespace NSlookup
 				// The grid pane is the one whose window handle matches the context's object ID.
 				if (thisPane.Handle == (IntPtr)SytaFenant.Context.ObjectID)
 				{
-					thisPane.GetSelection(out int fromRow, out int fromCol, out int toRow, out int toCol);
+					thisPane.GetSelection(out int fromCol, out int fromRow, out int toCol, out int toRow);
 
 					// Selection bounds are inclusive; each cell is looked up in turn.
-					for (int r = fromRow; r <= toRow; r++)
-						for (int c = fromCol; c <= toCol; c++)
-							CheckIPAddr(thisPane.Data.GetCell(r, c).ToString());
+					for (int c = fromCol; c <= toCol; c++)
+						for (int r = fromRow; r <= toRow; r++)
+							CheckIPAddr(thisPane.Data.GetCell(c, r).ToString());
 
 					return true;
 				}
