@@ -73,8 +73,7 @@ namespace NSlookup
                 {
 					var addrList = hostEntry.AddressList;
 					LogMsg("Host Name : " + name, 0);
-					int length = addrList.Length;
-					for (int i = 0; i < length; i++)
+					for (int i = 0; i < addrList.Length; i++)
 						LogMsg(string.Format("    Address {0} : {1} ", i, addrList[i].ToString()), 1);
 				}
 				// name is a ip_address
@@ -88,11 +87,11 @@ namespace NSlookup
 			}
 			catch (SocketException e)
             {
-				LogMsg(e.Message.ToString(), 2);
+				LogMsg(e.Message, 2);
 			}
 			catch (FormatException e)
             {
-				LogMsg(e.Message.ToString(), 2);
+				LogMsg(e.Message, 2);
 			}
 		}
 	}
