@@ -27,12 +27,11 @@ namespace SQLPreprocessor
 		  var name = SytaFenant.GetExtPropValue("sqlpreprocessor", "name" + i);
 		  if (name != null)
 		  {
-			var varData = new VarData()
+			Vars.Add(new VarData()
 			{
 			  Name = name,
 			  Value = SytaFenant.GetExtPropValue("sqlpreprocessor", "value" + i)
-			};
-			Vars.Add(varData);
+			});
 		  }
 		}
 	  }
