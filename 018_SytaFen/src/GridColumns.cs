@@ -46,6 +46,22 @@ namespace SytaFen
             LoadGridInfo();
         }
 
+        /// <summary>
+        /// Exceptions raised by listeners are swallowed.
+        /// </summary>
+        private void OnGridGotFocus(object sender, EventArgs e)
+        {
+            try
+            {
+                FocusedGrid = (Control)sender;
+                if (FocusedGridChanged != null)
+                {
+                    FocusedGridChanged(this, EventArgs.Empty);
+                }
+            }
+            catch { }
+        }
+
         public void LoadGridInfo()
         {
             if (SSMS_IDE.Documents == null)
@@ -81,26 +97,12 @@ namespace SytaFen
                     foreach (object resultControl in results)
                     {
                         Control grid = (Control)Utils.REF.GetField(resultControl, "m_grid");
-                        // The equal handler of an earlier load is removed first, so a grid keeps one
-                        // however often this list reloads; exceptions raised by listeners are
-                        // swallowed.
-                        EventHandler onGotFocus = (object sender, EventArgs e) =>
-                        {
-                            try
-                            {
-                                FocusedGrid = (Control)sender;
-                                if (FocusedGridChanged != null)
-                                {
-                                    FocusedGridChanged(this, EventArgs.Empty);
-                                }
-                            }
-                            catch { }
-                        };
-
                         if (grid != null)
                         {
-                            grid.GotFocus -= onGotFocus;
-                            grid.GotFocus += onGotFocus;
+                            // The handler of an earlier load is removed first, so a grid keeps one
+                            // however often this list reloads.
+                            grid.GotFocus -= OnGridGotFocus;
+                            grid.GotFocus += OnGridGotFocus;
                             GridAccessor gacc = new GridAccessor(grid);
                             for (int i = 0; i < gacc.ColCount; i++)
                             {

@@ -44,6 +44,19 @@ namespace SytaFen
 			LoadGridInfo();
 		}
 
+		private void OnGridGotFocus(object sender, EventArgs e)
+		{
+			try
+			{
+				FocusedGrid = (Control)sender;
+				if (this.FocusedGridChanged != null) this.FocusedGridChanged(this, EventArgs.Empty);
+			}
+			catch
+			{
+	
+			}
+		}
+
 		public void LoadGridInfo()
 		{
 			// With no documents the current list is kept as it is.
@@ -78,22 +91,10 @@ namespace SytaFen
 
 						if (grid != null)
 						{
-							// The equal handler of an earlier reload is taken off first, so one grid
-							// keeps one handler.
-							EventHandler onGotFocus = (sender, e) =>
-							{
-								try
-								{
-									FocusedGrid = (Control)sender;
-									if (this.FocusedGridChanged != null) this.FocusedGridChanged(this, EventArgs.Empty);
-								}
-								catch
-								{
-	
-								}
-							};
-							grid.GotFocus -= onGotFocus;
-							grid.GotFocus += onGotFocus;
+							// The handler of an earlier reload is taken off first, so one grid keeps
+							// one handler.
+							grid.GotFocus -= OnGridGotFocus;
+							grid.GotFocus += OnGridGotFocus;
 
 							GridAccessor g = new GridAccessor(grid);
 							
