@@ -51,12 +51,9 @@ namespace SytaFen {
             }
             // CtxMenu also sets the measured size, so CtxMenuSel should keep the same dimensions
             // or the highlighted logo will overflow or be clipped.
-            // Each read of a resource gives a new bitmap, disposed once drawn.
-            Bitmap image = Resources_Ssms.CtxMenu;
-            if ((e.State & DrawItemState.Selected) != 0) {
-                image.Dispose();
-                image = Resources_Ssms.CtxMenuSel;
-            }
+            // Each read of a resource gives a new bitmap, so only the one drawn is read, and it is
+            // disposed once drawn.
+            Bitmap image = ((e.State & DrawItemState.Selected) != 0) ? Resources_Ssms.CtxMenuSel : Resources_Ssms.CtxMenu;
             e.Graphics.DrawImage(image,
                 new Rectangle(e.Bounds.Left + 17, e.Bounds.Top + 2, image.Width, image.Height));
             image.Dispose();
